@@ -1,0 +1,100 @@
+using System.ComponentModel;
+using System.Globalization;
+using Solribex.Framework.Aplicacao.Messaging;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Guia;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
+using Solribex.Presentation.View.UseCase;
+
+namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Dados;
+
+public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void, Void>
+{
+    /// <summary>
+    /// Seeded at construction, so the first update can happen no sooner than one second later.
+    /// </summary>
+    private int timeIndicador = (int)DateTime.Now.TimeOfDay.TotalSeconds;
+    private string uq = string.Empty;
+    private string ur = string.Empty;
+    private string us = string.Empty;
+
+    public ModeloApresentacaoConfiguracaoRelatorio(Bus bus, ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia)
+    {
+        Bus = bus;
+        ModeloAplicacaoControladorVeiculoGuia = modeloAplicacaoControladorVeiculoGuia;
+        // Percentages are recomputed only when an indicator property changes, never on a timer.
+        modeloAplicacaoControladorVeiculoGuia.Indicadores.PropertyChanged += IndicadoresTempo_PropertyChanged;
+    }
+
+    public string EnTransladoPorcentagem
+    {
+        get => uq;
+        private set
+        {
+            if (string.Equals(uq, value, StringComparison.Ordinal)) return;
+            uq = value;
+            OnPropertyChanged(nameof(EnTransladoPorcentagem));
+        }
+    }
+
+    public string TrabalhadoPorcentagem
+    {
+        get => ur;
+        private set
+        {
+            if (string.Equals(ur, value, StringComparison.Ordinal)) return;
+            ur = value;
+            OnPropertyChanged(nameof(TrabalhadoPorcentagem));
+        }
+    }
+
+    public string ParadoPorcentagem
+    {
+        get => us;
+        private set
+        {
+            if (string.Equals(us, value, StringComparison.Ordinal)) return;
+            us = value;
+            OnPropertyChanged(nameof(ParadoPorcentagem));
+        }
+    }
+
+    public Bus Bus { get; }
+
+    public ModeloAplicacaoControladorVeiculoGuia ModeloAplicacaoControladorVeiculoGuia { get; }
+
+    protected override Task OnRunFinishing() => Task.CompletedTask;
+
+    protected override Task OnRunStarting(Void input) => Task.CompletedTask;
+
+    private void IndicadoresTempo_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        // Throttles recalculation to at most once per wall-clock second, however often the
+        // indicators fire.
+        int segundosAtual = (int)DateTime.Now.TimeOfDay.TotalSeconds;
+        if (segundosAtual - timeIndicador >= 1)
+        {
+            timeIndicador = segundosAtual;
+            // A null time counts as zero, so a missing indicator adds nothing to the total.
+            Solribex.Mathematics.Model.Dimensions.Time.Second tempoTotal =
+                (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoTranslado ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero) +
+                (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoTrabalhando ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero) +
+                (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoParado ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero);
+
+            // Each share is its time over the sum of the three. For example, 30 s travelling, 60 s
+            // working and 10 s stopped give 30.00%, 60.00% and 10.00%.
+            float enTransladoPorcentagem = (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoTranslado ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero).Value *
+                                           100 /
+                                           tempoTotal.Value;
+            float trabalhadoPorcentagem = (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoTrabalhando ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero).Value *
+                                          100 /
+                                          tempoTotal.Value;
+            float paradoPorcentagem = (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoParado ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero).Value * 100 / tempoTotal.Value;
+            
+            // Invariant culture always uses a dot as the decimal separator, for example "33.33%",
+            // whatever the device locale.
+            EnTransladoPorcentagem = enTransladoPorcentagem.ToString("F2", CultureInfo.InvariantCulture) + "%";
+            TrabalhadoPorcentagem = trabalhadoPorcentagem.ToString("F2", CultureInfo.InvariantCulture) + "%";
+            ParadoPorcentagem = paradoPorcentagem.ToString("F2", CultureInfo.InvariantCulture) + "%";
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Windows.Input;
+using Solribex.Framework;
+using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.ConfiguracaoAplicativo;
+using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfiguracoes;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
+using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
+using Solribex.Presentation.View;
+using Solribex.Presentation.View.UseCase;
+
+namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GPS
+{
+    /// <summary>
+    /// GPS settings menu reached from the installation screen with the application identity and one
+    /// controller type; opens GPS options and antenna offset.
+    /// </summary>
+    public class
+        ModeloApresentacaoTelaSelecaoConfiguracaoGps : PresentationModelBase<
+            Tuple<IdentidadeAplicativo, IdentidadeTipoControlador>, Void>
+    {
+        private readonly NavigationController navigationController;
+
+        private readonly PresenterBase<ModeloApresentacaoConfiguracoesGps, IdentidadeAplicativo, Void>
+            apresentacaoConfiguracoesGps;
+
+        /// <summary>
+        /// The antenna offset presenter takes the single controller type, while the GPS options
+        /// presenter takes the application identity.
+        /// </summary>
+        private readonly PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador, Void>
+            apresentacaoConfiguracaoDeslocamentoAntenaGps;
+
+        /// <summary>
+        /// Both identities start as default-constructed instances and hold those if a command fires
+        /// before OnRunStarting.
+        /// </summary>
+        private IdentidadeAplicativo identidadeAplicativo;
+        private IdentidadeTipoControlador identidadeTipoControlador;
+
+        public ModeloApresentacaoTelaSelecaoConfiguracaoGps(NavigationController navigationController,
+            InformacaoHeader informacaoHeader,
+            Factory<PresenterBase<ModeloApresentacaoConfiguracoesGps, IdentidadeAplicativo, Void>>
+                fabricaApresentacaoConfiguracoesGps,
+            Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador, Void>>
+                fabricaApresentacaoConfiguracaoDeslocamentoAntenaGps)
+        {
+            InformacaoHeader = informacaoHeader;
+            this.navigationController = navigationController;
+
+            ComandoVoltar = new SynchronizedCommand(Voltar);
+            // BtnConfigGps is wired to FuncaoBtnConfigVeiculo, which pushes the GPS options screen
+            // despite the handler's name.
+            BtnConfigGps = new SynchronizedCommand(FuncaoBtnConfigVeiculo);
+            // BtnConfigAntena is wired to FuncaoBtnConfigSecoes, which pushes the antenna offset
+            // screen.
+            BtnConfigAntena = new SynchronizedCommand(FuncaoBtnConfigSecoes);
+            apresentacaoConfiguracoesGps = fabricaApresentacaoConfiguracoesGps.Create();
+            apresentacaoConfiguracaoDeslocamentoAntenaGps = fabricaApresentacaoConfiguracaoDeslocamentoAntenaGps.Create();
+            identidadeAplicativo = new IdentidadeAplicativo();
+            identidadeTipoControlador = new IdentidadeTipoControlador();
+        }
+
+        public InformacaoHeader InformacaoHeader { get; }
+
+        public ICommand ComandoVoltar
+        {
+            get;
+            set
+            {
+                if (Equals(field, value)) return;
+                field = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public ICommand BtnConfigGps
+        {
+            get;
+            set
+            {
+                if (Equals(field, value)) return;
+                field = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public ICommand BtnConfigAntena
+        {
+            get;
+            set
+            {
+                if (Equals(field, value)) return;
+                field = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// Item1 feeds the GPS options screen and Item2 the antenna offset screen; nothing else
+        /// reads them.
+        /// </summary>
+        protected override Task OnRunStarting(Tuple<IdentidadeAplicativo, IdentidadeTipoControlador> input)
+        {
+            identidadeAplicativo = input.Item1;
+            identidadeTipoControlador = input.Item2;
+            return Task.CompletedTask;
+        }
+
+        protected override Task OnRunFinishing()
+        {
+            return Task.CompletedTask;
+        }
+
+        private async void Voltar()
+        {
+            await navigationController.PopAsync(this).WithSync();
+        }
+
+        /// <summary>
+        /// Sends only the application identity; the controller type is not passed to the GPS
+        /// options screen.
+        /// </summary>
+        private void FuncaoBtnConfigVeiculo()
+        {
+            navigationController
+                .PushAsync(apresentacaoConfiguracoesGps, identidadeAplicativo)
+                .WithSync();
+        }
+
+        /// <summary>
+        /// Sends only the controller type to the antenna offset screen, not the application
+        /// identity.
+        /// </summary>
+        private void FuncaoBtnConfigSecoes()
+        {
+            navigationController
+                .PushAsync(apresentacaoConfiguracaoDeslocamentoAntenaGps, identidadeTipoControlador)
+                .WithSync();
+        }
+    }
+}
