@@ -13,13 +13,13 @@ using Solribex.Framework.Infraestrutura.Native;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Aplicativos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.DispositivoAplicativos;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.Eventos.ModuloControladorVeiculo;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloBasico;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
 
 namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 {
@@ -27,7 +27,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 	/// Settings screen for the precise GPS receiver. Confirm closes the receiver, saves the port,
 	/// baud rate and antenna type, reopens it with the new values and restarts the controller.
 	/// </summary>
-	public class ModeloApresentacaoConfiguracaoGps : ModeloApresentacaoConfiguracaoVeiculo<ModeloAplicacaoControladorVeiculoGuia>, IDisposable
+	public class ModeloApresentacaoConfiguracoesGps : ModeloApresentacaoConfiguracaoVeiculo<ModeloAplicacaoControladorVeiculoGuia>, IDisposable
 	{
 		private readonly SynchronizedCommand comandoBtnConfirmar;
 		private readonly SynchronizedCommand comandoBtnVoltar;
@@ -42,7 +42,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private DispositivoAplicativo<ParametrosAplicativoVeiculo> dispositivoAplicativo;
 
-		public ModeloApresentacaoConfiguracaoGps(
+		public ModeloApresentacaoConfiguracoesGps(
 			SerialPortFactory serialPortFactory,
 			Bus bus,
 			MessageDialog messageDialog,
@@ -175,7 +175,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 		/// </summary>
 		protected override void VoltarComBackButtonPress() { return; }
 
-		protected override async Task OnRunStarting(IdentidadeDispositivoControlando input)
+		protected override async Task OnRunStarting(Maquina.Mensagens.ModuloControlador.TiposControlador.Dados.IdentidadeTipoControlador[] input)
 		{
 			await base.OnRunStarting(input).WithSync();
 			// Detection runs before the stored settings load, but its list is filled later through
@@ -243,7 +243,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			}
 
 			// The controller restarts even when closing or opening reported an error.
-			await this.ReiniciarControlador();
+			await this.ReiniciarControlador(CancellationToken.None);
 		}
 
 		private async Task TaskBtnVoltar() => await this.NavigationController.PopAsync(this).WithSync();

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Presentation.View;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
 
 namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 {

@@ -13,6 +13,8 @@ using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Utils;
 
 namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 {

@@ -6,8 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.DispositivosControlando;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposControladores;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloEixo.TiposAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposAplicacao;
 using Solribex.Maquina.Controladores.Mensagens.Controladores;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo;
@@ -16,6 +14,7 @@ using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Presentation.View;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
 
 namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.MeuAplicativo;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Dados;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GPS;
@@ -45,6 +46,11 @@ public sealed class ControladorModeloAplicacaoVeiculo : ImmutableContainerBuilde
         yield return CreateSingleton<ModeloApresentacaoConfiguracaoDadosMapaTrabalho>();
         yield return CreateSingleton<ModeloApresentacaoConfiguracaoRelatorio>();
         yield return CreateSingleton<ModeloApresentacaoConfiguracaoIndicadores>();
-        yield return CreateSingleton<ModeloApresentacaoListaDeAlarmesVeiculoGuia>();
+        yield return CreateSingleton<ModeloApresentacaoListaDeAlarmesHidraulico>();
+        yield return CreateSingleton<ModeloApresentacaoTelaSelecaoInstalacaoVeiculo>();
+        yield return CreateSingleton<ModeloApresentacaoTelaSelecaoConfiguracaoVeiculo>();
+        yield return CreateSingleton<ModeloApresentacaoTelaSelecaoConfiguracaoGps>();
+        yield return CreateSingleton<ModeloApresentacaoConfiguracaoSecao>();
+        yield return CreateSingleton<ModeloApresentacaoConfiguracoesGps>();
     }
 }

@@ -27,7 +27,7 @@ public sealed class ControladorModeloAplicacaoVeiculoRegistration
         
         yield return CreateSingleton<
             Maquina.Controladores.ModeloAplicacao.Veiculo
-                .ModeloAplicacaoControlador.VeiculoGuia.ModeloAplicacaoControladorVeiculoGuia>();
+                .ModeloAplicacaoControlador.ModeloAplicacaoControladorVeiculoGuia>();
         
         yield return CreateSingleton<
             Maquina.Controladores.ModeloAplicacao.Veiculo

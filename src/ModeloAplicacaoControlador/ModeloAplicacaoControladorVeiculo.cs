@@ -16,10 +16,6 @@ using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Event
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposAplicacao.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
 using Solribex.Presentation.View;
-using Solribex.Presentation.View.Media;
-using Solribex.Presentation.View.Visuals;
-using Solribex.Presentation.ViewModel;
-using Solribex.Presentation.ViewModel.Audio;
 using Solribex.Maquina.Controladores.ModeloAplicacao;
 using Solribex.Infraestrutura.Dependency;
 using Solribex.Threading;
@@ -388,6 +384,7 @@ public abstract class ModeloAplicacaoControladorVeiculo
         MetasSensorEditavel = MetasSensor.Clone();
         MetasAlarmeEditavel = MetasAlarme.Clone();
         ParametrosEditavel = Parametros.Clone();
+        SetIdioma();
     }
 
     public delegate void ControladorAlteradoEvent();

@@ -16,7 +16,6 @@ using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Dados;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Dados;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Sensores;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
@@ -25,7 +24,6 @@ using Solribex.Maquina.Controladores.Mensagens.Veiculo.ControlandoVeiculoGuia;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo.Enum;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo.Eventos;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo.Eventos.VeiculoGuia;
-using Solribex.Maquina.Controladores.Mensagens.Veiculo.Support;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Enums;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Utils;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme;
@@ -33,12 +31,13 @@ using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
-using Solribex.Maquina.Mensagens.ModuloVeiculo.Dados;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.Extensions;
 using Solribex.Threading;
 using Color = Solribex.Mathematics.Model.Drawing.Color;
 using Legends = Solribex.Mathematics.Model.Legends;
+using Length = Solribex.Mathematics.Model.Dimensions.Length;
+using Speed = Solribex.Mathematics.Model.Dimensions.Speed;
 
 namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador
 {
@@ -385,6 +384,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             return base.CancelarLinha<AvisosVeiculoGuia>();
         }
 
+        protected override void ControladorInicializado() { base.ControladorInicializado(); ObterAlarmes(); }
+
         protected override void ControladorFinalizado() { }
 
         protected override void ComandoControladorAlterado<TComando>(TComando comando)
@@ -519,6 +520,32 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             return Task.CompletedTask;
         }
 
+        // Recebe o evento LinhaAbCriada e limpa as linhas e a barra de luz
+        private Task FuncaoEventoVeiculoLinhaAbCriada(EventoVeiculoLinhaAbCriada notification, CancellationToken cancellationtoken)
+        {
+            if (!ColecaoDeInformacaoShapePontoMutable.Any() || !ColecaoDeInformacaoShapeLinhaMutable.Any() || !ColecaoDeInformacaoShapePolygonMutable.Any())
+                InitializeCollections();
+
+            ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhaAb] = new InformacaoShapeLinha
+            {
+                Nome = "Linha AB",
+                Legenda = legendaLinhaAb
+            };
+            ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhasGuia] = new InformacaoShapeLinha
+            {
+                Nome = "Linhas Guia",
+                Legenda = legendaLinhasGuia
+            };
+            ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhaASeguir] = new InformacaoShapeLinha
+            {
+                Nome = "Linha to follow",
+                Legenda = legendaLinhaASeguir
+            };
+            SetDataBarraDeLuzToZero();
+
+            return Task.CompletedTask;
+        }
+
         // Recebe o evento LinhasGuiaCriadas e atualiza as linhas
         private Task FuncaoEventoVeiculoLinhasGuiaCriadas(EventoVeiculoLinhasGuiaCriadas notification, CancellationToken cancellationtoken)
         {
@@ -595,6 +622,19 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             {
                 LineNumber = selectedLineNumber;
             }
+
+            return Task.CompletedTask;
+        }
+
+        // Recebe evento com o poligono da bordadura
+        private Task FuncaoEventoVeiculoBordaduraCriada(EventoVeiculoBordaduraCriada notification, CancellationToken cancellationtoken)
+        {
+            if (!ColecaoDeInformacaoShapePontoMutable.Any() || !ColecaoDeInformacaoShapeLinhaMutable.Any() || !ColecaoDeInformacaoShapePolygonMutable.Any())
+                InitializeCollections();
+
+            ColecaoDeInformacaoShapePolygonMutable[(int)IndexPolygon.Bordadura].Poligonos.Clear();
+            ColecaoDeInformacaoShapePolygonMutable[(int)IndexPolygon.Bordadura].Poligonos.Add(new ShapePoligono(notification.Bordadura, 0, 0, 0, 0, 0));
+            BordaduraCriada = true;
 
             return Task.CompletedTask;
         }
@@ -959,6 +999,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
             // The boundary offset is half the implement width, negative to the left. For example,
             // a 6 m implement gives −3 m or +3 m. Centro keeps 0.
+            larguraImplemento = new Length.Metre(Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum(x => x.Largura.Value));
             var deslocamento = Length.Metre.Zero;
             switch (BufferBordadura)
             {

@@ -1,7 +1,6 @@
 namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Utils;
 
 using System.Drawing;
-using Controladores.Mensagens.Veiculo.PerfilLateral;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.ComponentesTeorico;
 
 /// <summary>

@@ -2,7 +2,6 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Utils;
 
 using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.Geographic;
-using Zoo.Utilitarios;
 
 /// <summary>
 /// Holds the data for drawing one icon: SVG text, map position, width, anchor and colour.

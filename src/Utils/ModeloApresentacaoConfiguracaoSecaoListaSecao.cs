@@ -8,8 +8,6 @@ using System.Windows.Input;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.ComponentesTeorico;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
-using Solribex.Maquina.Controladores.Mensagens.Veiculo.PerfilLateral.Consulta;
-using Solribex.Maquina.Controladores.Veiculo.Servico.AplicacaoControlador;
 using Solribex.Presentation.View;
 using Void = Solribex.Void;
 
@@ -51,6 +49,13 @@ public class ModeloApresentacaoConfiguracaoSecaoListaSecao : ModeloApresentacaoB
     public ModeloAplicacaoControladorVeiculoGuia ModeloAplicacaoControladorVeiculoGuia { get; }
 
     protected override Task OnRunFinishing() => Task.CompletedTask;
+
+    protected override Task OnRunStarting(Tuple<int, float> input)
+    {
+        QuantidadeSecoes = input.Item1;
+        DistanciasSessoes = input.Item2;
+        return Verify();
+    }
 
     /// <summary>
     /// The hardware back button goes through the same queued command as the on-screen back button.

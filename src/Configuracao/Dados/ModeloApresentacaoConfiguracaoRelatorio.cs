@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Globalization;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Guia;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
 using Solribex.Presentation.View.UseCase;
 
@@ -16,13 +15,17 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
     private string uq = string.Empty;
     private string ur = string.Empty;
     private string us = string.Empty;
+    private INotifyPropertyChanged indicadores;
 
     public ModeloApresentacaoConfiguracaoRelatorio(Bus bus, ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia)
     {
         Bus = bus;
         ModeloAplicacaoControladorVeiculoGuia = modeloAplicacaoControladorVeiculoGuia;
         // Percentages are recomputed only when an indicator property changes, never on a timer.
-        modeloAplicacaoControladorVeiculoGuia.Indicadores.PropertyChanged += IndicadoresTempo_PropertyChanged;
+        indicadores = modeloAplicacaoControladorVeiculoGuia.Indicadores;
+        indicadores.PropertyChanged += IndicadoresTempo_PropertyChanged;
+        // The controller model replaces Indicadores, so the subscription follows the current object.
+        modeloAplicacaoControladorVeiculoGuia.PropertyChanged += ModeloAplicacaoControladorVeiculoGuia_PropertyChanged;
     }
 
     public string EnTransladoPorcentagem
@@ -65,6 +68,14 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
     protected override Task OnRunFinishing() => Task.CompletedTask;
 
     protected override Task OnRunStarting(Void input) => Task.CompletedTask;
+
+    private void ModeloAplicacaoControladorVeiculoGuia_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName != nameof(ModeloAplicacaoControladorVeiculo.Indicadores)) return;
+        indicadores.PropertyChanged -= IndicadoresTempo_PropertyChanged;
+        indicadores = ModeloAplicacaoControladorVeiculoGuia.Indicadores;
+        indicadores.PropertyChanged += IndicadoresTempo_PropertyChanged;
+    }
 
     private void IndicadoresTempo_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {

@@ -246,7 +246,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Da
                             // record is not placed by the active sort, so the order holds only
                             // until the next sort.
                             listTodasAlarmes.Insert(0,
-                                new AlarmData(newItem.Identidade.IdentidadeAlarme, newItem.Identidade.DataHora.ToDateTime(), newItem.Valor, false));
+                                new AlarmData(newItem.Identidade.IdentidadeAlarme, newItem.Identidade.DataHora.ToDateTime(), false));
 
                             // After the insert the new record sits at index 0, so this reads its
                             // Name to add a type the filter list does not yet have; duplicates are
@@ -292,7 +292,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Da
                             // Summarised records share the same list as instant ones and are told
                             // apart only by the last constructor argument (true here).
                             listTodasAlarmes.Insert(0,
-                                new AlarmData(newItem.Identidade.IdentidadeAlarme, newItem.Identidade.DataHora.ToDateTime(), newItem.Valor, true));
+                                new AlarmData(newItem.Identidade.IdentidadeAlarme, newItem.Identidade.DataHora.ToDateTime(), true));
 
                             if (!TiposDeAlarme.Contains(listTodasAlarmes[0].Name))
                             {

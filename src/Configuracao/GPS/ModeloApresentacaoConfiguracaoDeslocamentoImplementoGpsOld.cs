@@ -366,8 +366,9 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
             // The raw magnitude goes in together with the three check flags, so no sign is applied
             // here. Centre, down and up are left for the receiver to interpret.
             ModeloAplicacaoControladorVeiculoGuia.ParametrosEditavel.DeslocamentoAntena = (parsedDataBytes, CheckButtonCentro, CheckButtonDown, CheckButtonUp);
-            // The restart must follow the parameter assignment so the controller starts with the
-            // new offset.
+            ModeloAplicacaoControladorVeiculoGuia.ComandoAlteraParametro.Execute(default);
+            // The restart reloads the stored parameters, so it must follow the save for the
+            // controller to start with the new offset.
             await ReiniciarControlador().WithSync();
         }
 

@@ -11,6 +11,7 @@ public class ModeloApresentacaoConfiguracaoInformacoesGps: PresentationModelBase
     public ModeloApresentacaoConfiguracaoInformacoesGps(ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia)
     {
         ModeloAplicacaoControladorVeiculoGuia = modeloAplicacaoControladorVeiculoGuia;
+        modeloAplicacaoControladorVeiculoGuia.ControladorAlteradoCalled += EventoInformacaoGpsOnPropertyChanged;
     }
 
     public ModeloAplicacaoControladorVeiculoGuia ModeloAplicacaoControladorVeiculoGuia

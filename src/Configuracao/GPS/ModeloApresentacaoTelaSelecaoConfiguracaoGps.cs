@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using Solribex.Framework;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.ConfiguracaoAplicativo;
-using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfiguracoes;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
 using Solribex.Presentation.View;
@@ -20,14 +19,14 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
     {
         private readonly NavigationController navigationController;
 
-        private readonly PresenterBase<ModeloApresentacaoConfiguracoesGps, IdentidadeAplicativo, Void>
+        private readonly PresenterBase<ModeloApresentacaoConfiguracoesGps, IdentidadeTipoControlador[], Void>
             apresentacaoConfiguracoesGps;
 
         /// <summary>
-        /// The antenna offset presenter takes the single controller type, while the GPS options
-        /// presenter takes the application identity.
+        /// The antenna offset presenter takes no input, while the GPS options presenter takes the
+        /// controller type as a one-element array.
         /// </summary>
-        private readonly PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador, Void>
+        private readonly PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGpsOld, Void, Void>
             apresentacaoConfiguracaoDeslocamentoAntenaGps;
 
         /// <summary>
@@ -39,9 +38,9 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
 
         public ModeloApresentacaoTelaSelecaoConfiguracaoGps(NavigationController navigationController,
             InformacaoHeader informacaoHeader,
-            Factory<PresenterBase<ModeloApresentacaoConfiguracoesGps, IdentidadeAplicativo, Void>>
+            Factory<PresenterBase<ModeloApresentacaoConfiguracoesGps, IdentidadeTipoControlador[], Void>>
                 fabricaApresentacaoConfiguracoesGps,
-            Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador, Void>>
+            Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGpsOld, Void, Void>>
                 fabricaApresentacaoConfiguracaoDeslocamentoAntenaGps)
         {
             InformacaoHeader = informacaoHeader;
@@ -96,8 +95,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
         }
 
         /// <summary>
-        /// Item1 feeds the GPS options screen and Item2 the antenna offset screen; nothing else
-        /// reads them.
+        /// Item2 feeds the GPS options screen; nothing reads Item1.
         /// </summary>
         protected override Task OnRunStarting(Tuple<IdentidadeAplicativo, IdentidadeTipoControlador> input)
         {
@@ -117,24 +115,23 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
         }
 
         /// <summary>
-        /// Sends only the application identity; the controller type is not passed to the GPS
-        /// options screen.
+        /// Sends only the controller type, as a one-element array; the application identity is not
+        /// passed to the GPS options screen.
         /// </summary>
         private void FuncaoBtnConfigVeiculo()
         {
             navigationController
-                .PushAsync(apresentacaoConfiguracoesGps, identidadeAplicativo)
+                .PushAsync(apresentacaoConfiguracoesGps, new[] { identidadeTipoControlador })
                 .WithSync();
         }
 
         /// <summary>
-        /// Sends only the controller type to the antenna offset screen, not the application
-        /// identity.
+        /// Sends no input to the antenna offset screen.
         /// </summary>
         private void FuncaoBtnConfigSecoes()
         {
             navigationController
-                .PushAsync(apresentacaoConfiguracaoDeslocamentoAntenaGps, identidadeTipoControlador)
+                .PushAsync(apresentacaoConfiguracaoDeslocamentoAntenaGps)
                 .WithSync();
         }
     }

@@ -54,9 +54,12 @@ public class ModeloApresentacaoConfiguracaoInformacaoSistema : PresentationModel
             this.bus, HandlerMensagemConsultarNumeroSerie.IdBus, Void.Value).ConfigureAwait(false);
 
         // On error the method ends without touching the displayed text, which stays empty.
-        if (resultadoObtencaoConfiguracao.IsError(out _, out var avisos))
+        if (resultadoObtencaoConfiguracao.IsError(out var numeroSerie, out var avisos))
         {
             return;
         }
+
+        this.numeroSerieDispositivo = numeroSerie;
+        this.NumeroSerieDispositivo = numeroSerie.ToString();
     }
 }

@@ -7,7 +7,6 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Tipos
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacaoControlador;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
-using Solribex.Maquina.Mensagens.ModuloControlador.TipoControlador.Dados;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
@@ -153,7 +152,7 @@ public class ModeloApresentacaoConfiguracaoSecaoVeiculo : PresentationModelBase<
             return;
         }
 
-        if (!float.TryParse(this.TextoLargura, out var largura))
+        if (!float.TryParse(this.TextoLargura, CultureInfo.InvariantCulture, out var largura))
         {
             return;
         }

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 using Solribex.Framework;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.ConfiguracaoAplicativo;
-using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfiguracoes;
+using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GPS;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
@@ -19,8 +19,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Ve
         private readonly NavigationController navigationController;
 
         /// <summary>
-        /// The vehicle and light bar presenters take Void input, so their pushes pass no argument;
-        /// the section and offset presenters take the full array.
+        /// The vehicle, light bar and offset presenters take Void input, so their pushes pass no
+        /// argument; the section presenter takes the full array.
         /// </summary>
         private readonly PresenterBase<ModeloApresentacaoConfiguracaoVeiculoVeiculo, Void, Void>
             apresentacaoConfiguracaoVeiculoVeiculo;
@@ -31,12 +31,12 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Ve
         private readonly PresenterBase<ModeloApresentacaoConfiguracaoBarraDeLuzVeiculo, Void, Void>
             apresentacaoConfiguracaoBarraDeLuzVeiculo;
 
-        private readonly PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY,
-            IdentidadeTipoControlador[], Void> apresentacaoConfiguracaoDeslocamentoImplementoY;
+        private readonly PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoGpsOld,
+            Void, Void> apresentacaoConfiguracaoDeslocamentoImplementoY;
 
         /// <summary>
         /// Array.Empty until OnRunStarting runs, so a press before that forwards an empty array to
-        /// the section and offset screens.
+        /// the section screen.
         /// </summary>
         private IdentidadeTipoControlador[] identidadesTiposControlador;
 
@@ -48,8 +48,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Ve
                 fabricaApresentacaoConfiguracaoSecao,
             Factory<PresenterBase<ModeloApresentacaoConfiguracaoBarraDeLuzVeiculo, Void, Void>>
                 fabricaApresentacaoConfiguracaoBarraDeLuzVeiculo,
-            Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY,
-        IdentidadeTipoControlador[], Void>> fabricaApresentacaoConfiguracaoDeslocamentoImplementoY)
+            Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoGpsOld,
+        Void, Void>> fabricaApresentacaoConfiguracaoDeslocamentoImplementoY)
         {
             InformacaoHeader = informacaoHeader;
             this.navigationController = navigationController;
@@ -126,8 +126,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Ve
         }
 
         /// <summary>
-        /// Stores the reference it is given without copying, so the section and offset screens get
-        /// the same array the caller passed in.
+        /// Stores the reference it is given without copying, so the section screen gets the same
+        /// array the caller passed in.
         /// </summary>
         protected override Task OnRunStarting(IdentidadeTipoControlador[] input)
         {
@@ -178,12 +178,12 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Ve
         }
 
         /// <summary>
-        /// Receives the same array as the section screen, so both see identical controller types.
+        /// Sends no input to the offset screen.
         /// </summary>
         private void FuncaoBtnConfigDeslocamentoImplementoY()
         {
             navigationController
-                .PushAsync(apresentacaoConfiguracaoDeslocamentoImplementoY, identidadesTiposControlador)
+                .PushAsync(apresentacaoConfiguracaoDeslocamentoImplementoY)
                 .WithSync();
         }
     }
