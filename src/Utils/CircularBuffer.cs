@@ -267,7 +267,7 @@ public class CircularBuffer<T> : IEnumerable<T>, SuspendableNotifyPropertyChange
         var arrayAux = new T[size];
 
         // copy first part (to the end of the old array)
-        var numberOfElementsToCopy = size - firstElementPosition;
+        var numberOfElementsToCopy = Math.Min(size, array.Length - firstElementPosition);
         var numberOfRemainingElementsToCopy = size - numberOfElementsToCopy;
 
         Array.Copy(array, firstElementPosition, arrayAux, 0, numberOfElementsToCopy);
