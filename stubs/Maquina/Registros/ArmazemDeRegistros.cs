@@ -15,6 +15,7 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Indic
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Sensores;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposControlador;
+using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosAplicando;
@@ -92,7 +93,9 @@ public sealed class ArmazemDeRegistros : IDisposable
             var chave = (pedido.Proprietario, pedido.Dispositivo);
             if (!aplicativos.TryGetValue(chave, out var registro))
             {
-                registro = new RegistroAplicativo(pedido.Dispositivo, new ParametrosAplicativoVeiculo());
+                // A new record has the receiver defaults the GPS screen offers; no port is known yet.
+                registro = new RegistroAplicativo(pedido.Dispositivo,
+                    new ParametrosAplicativoVeiculo { Baudrate = 115200, TipoAntena = TipoSensorPosicao.U_Blox_EVK_8_GPS });
                 aplicativos[chave] = registro;
             }
 
