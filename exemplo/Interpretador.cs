@@ -40,7 +40,7 @@ public sealed class Interpretador
                 Mostrar(resto == "guia" ? terminal.Guia : TelaAtual);
                 return true;
             case "voltar":
-                await NaInterface(() => InvocarMetodo(TelaAtual, "VoltarComBackButtonPress"));
+                await NaInterface(Voltar);
                 break;
             case "abrir":
                 await NaInterface(() => terminal.AbrirAsync(resto));
@@ -91,9 +91,13 @@ public sealed class Interpretador
 
         if (igual > 0)
         {
-            var propriedade = nome[..igual];
+            var caminho = nome[..igual].Split('.');
             var valor = (nome[(igual + 1)..] + " " + argumento[(argumento.StartsWith('=') ? argumento.Length : 0)..]).Trim();
-            var alvo = Propriedade(TelaAtual, propriedade) != null ? TelaAtual : terminal.Guia;
+            var alvo = Propriedade(TelaAtual, caminho[0]) != null ? TelaAtual : terminal.Guia;
+            // A path (ParametrosEditavel.QuantidadeDeSecoes) sets a field of an object the model holds, as a view binds it.
+            foreach (var parte in caminho[..^1])
+                alvo = Propriedade(alvo, parte)?.GetValue(alvo);
+            var propriedade = caminho[^1];
             var info = Propriedade(alvo, propriedade) ?? throw new InvalidOperationException($"'{propriedade}' não existe na tela nem no modelo guia");
             info.SetValue(alvo, Converter(valor, info.PropertyType));
             return Task.CompletedTask;
@@ -119,6 +123,16 @@ public sealed class Interpretador
 
     private static PropertyInfo? Propriedade(object? alvo, string nome) =>
         alvo?.GetType().GetProperty(nome, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+
+    /// <summary>The hardware back button: the screen's own handling, or else the host takes the screen off the stack.</summary>
+    private Task Voltar()
+    {
+        var tela = TelaAtual;
+        if (tela != null && tela.GetType().GetMethod("VoltarComBackButtonPress", BindingFlags.NonPublic | BindingFlags.Instance) == null)
+            return terminal.FecharAsync(tela);
+        InvocarMetodo(tela, "VoltarComBackButtonPress");
+        return Task.CompletedTask;
+    }
 
     private static void InvocarMetodo(object? alvo, string nome)
     {
@@ -167,6 +181,8 @@ public sealed class Interpretador
         if (valor == "null" && (basico != tipo || !tipo.IsValueType)) return null;
         if (basico == typeof(string)) return valor;
         if (basico.IsEnum) return Enum.Parse(basico, valor);
+        // A quantity (a length in metres) from its number.
+        if (!basico.IsPrimitive && basico.GetConstructor([typeof(double)]) is { } quantidade) return quantidade.Invoke([double.Parse(valor, Invariante)]);
         return Convert.ChangeType(valor, basico, Invariante);
     }
 
@@ -195,6 +211,9 @@ public sealed class Interpretador
         string s => s,
         IFormattable f => f.ToString(null, Invariante),
         IEnumerable itens => "[" + string.Join(", ", itens.Cast<object?>().Take(12).Select(Texto)) + (itens.Cast<object?>().Count() > 12 ? ", ..." : "") + "]",
+        // A row a view shows field by field (e.g. an alarm row): its properties.
+        ValueType when valor.ToString() == valor.GetType().ToString() =>
+            "{" + string.Join(" ", valor.GetType().GetProperties().Select(p => $"{p.Name}={Texto(p.GetValue(valor))}")) + "}",
         _ => valor.ToString() ?? string.Empty
     };
 }

@@ -100,6 +100,14 @@ public sealed class Terminal : IDisposable
         return (Task)push.Invoke(Navegacao, new[] { apresentador })!;
     }
 
+    /// <summary>Takes a screen off the stack, as the host's back button does for a screen that has no back of its own.</summary>
+    public Task FecharAsync(object tela)
+    {
+        var pop = typeof(NavigationController).GetMethod(nameof(NavigationController.PopAsync))!
+            .MakeGenericMethod(BaseDaTela(tela.GetType())!.GetGenericArguments());
+        return (Task)pop.Invoke(Navegacao, new[] { tela })!;
+    }
+
     /// <summary>Raises an alarm of the vehicle for the selected work, as the vehicle would.</summary>
     public async Task LevantarAlarmeAsync(int identidadeAlarme, bool resumido)
     {

@@ -187,7 +187,8 @@ public sealed partial class ControladorVeiculoSimulado
         var eventos = new List<Func<Task>>();
         lock (travaLinhas)
         {
-            if (linhasGuia.Count == 0)
+            // Realigning onto a given line (the boundary's outline) needs no guide lines yet.
+            if (linhasGuia.Count == 0 && direcao != DirecaoDeRealinhamento.Atual)
                 return AvisosVeiculoGuia.Sem_Linhas_Guia;
 
             switch (direcao)
@@ -230,18 +231,16 @@ public sealed partial class ControladorVeiculoSimulado
         return AvisosVeiculoGuia.Todos_Ok;
     }
 
-    private async Task<AvisosVeiculoGuia> ApagarLinhaGuardada(string? nome)
+    /// <summary>
+    /// Deletes the saved line without announcing the list: the guide drops the name from its own list and
+    /// compares it with the line it painted.
+    /// </summary>
+    private Task<AvisosVeiculoGuia> ApagarLinhaGuardada(string? nome)
     {
-        EventoVeiculoLinhasAbSalvas salvas;
         lock (travaLinhas)
-        {
-            if (linhasSalvas.RemoveAll(s => s.Nome == nome) == 0)
-                return AvisosVeiculoGuia.Linha_Guardada_Nao_Encontrada;
-            salvas = LinhasSalvasAtual();
-        }
-
-        await Publicar(salvas);
-        return AvisosVeiculoGuia.Todos_Ok;
+            return Task.FromResult(linhasSalvas.RemoveAll(s => s.Nome == nome) == 0
+                ? AvisosVeiculoGuia.Linha_Guardada_Nao_Encontrada
+                : AvisosVeiculoGuia.Todos_Ok);
     }
 
     #endregion
@@ -325,7 +324,8 @@ public sealed partial class ControladorVeiculoSimulado
         trajeto = null;
         if (tipoSalvar is { } tipo)
         {
-            linhasSalvas.Add(new ShapeCurva($"{tipo} {++numeroLinhaSalva}", linha));
+            // Newest first: the guide takes the first line announced as the one painted.
+            linhasSalvas.Insert(0, new ShapeCurva($"{tipo} {++numeroLinhaSalva}", linha));
             var salvas = LinhasSalvasAtual();
             eventos.Add(() => Publicar(salvas));
         }

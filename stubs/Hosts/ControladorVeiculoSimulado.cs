@@ -7,6 +7,7 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controla
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.DispositivosAplicando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.DispositivosControlando;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Indicadores;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Sensores;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposControlador;
 using Solribex.Maquina.Controladores.Mensagens.Controladores;
@@ -25,6 +26,7 @@ using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Mathematics.Model.Dimensions.PlaneAngle;
 using Solribex.Mathematics.Model.Dimensions.Speed;
+using Solribex.Mathematics.Model.Dimensions.Time;
 using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Hosts;
@@ -67,6 +69,8 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
     private ComandoVeiculoGuia comando = new();
     private TipoGravacao gravacao;
     private bool gravacaoPausada;
+    // Up to when the session's indicator times are counted.
+    private DateTime contadoAte;
 
     // Without a boundary the outline holds a zero point, which the guide reads as "not set".
     private Contorno contorno = new(new GeoPolyLine2D(Position2D.Zero));
@@ -157,6 +161,7 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
         float kmh;
         lock (trava)
         {
+            ContarTempos();
             var anterior = posicao;
             mudar();
             if (posicao != anterior)
@@ -262,6 +267,7 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
             secoesLigadas = secoes.Select(_ => true).ToArray();
             status = false;
             corteSecao = false;
+            contadoAte = DateTime.UtcNow;
             CancelarGravacao();
             Bordadura(EstadoBordadura.Parada);
             instantaneo = Instantaneo();
@@ -312,6 +318,7 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
             {
                 if (!Equals(identidade, pedido.Identidade))
                     return AvisosVeiculoGuia.Controlador_Nao_Inicializado;
+                ContarTempos();
                 var aviso = alterar(pedido);
                 if (aviso != AvisosVeiculoGuia.Todos_Ok)
                     return aviso;
@@ -567,15 +574,12 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
         return AvisosVeiculoGuia.Todos_Ok;
     }
 
+    /// <summary>The last flag placed; before any, the vehicle's position, where the guide's mark then places the first.</summary>
     private async Task<AvisosVeiculoGuia> MostrarUltimaBandeira(ComandoVeiculoMostrarUltimaBandeira pedido)
     {
         Position2D ultima;
         lock (trava)
-        {
-            if (bandeiras.Count == 0)
-                return AvisosVeiculoGuia.Comando_Invalido_No_Estado;
-            ultima = bandeiras[^1];
-        }
+            ultima = bandeiras.Count == 0 ? posicao : bandeiras[^1];
 
         await Publicar(new EventoVeiculoBandeiraCriada(ultima));
         return AvisosVeiculoGuia.Todos_Ok;
@@ -606,6 +610,27 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
         new StatusControlador(status, corteSecao, posicao, new KilometrePerHour(velocidade),
             new SensoresVeiculo { Heading = new ArcDegree(rumo) }.ListarSensores()),
         configuracao!, secoes);
+
+    /// <summary>
+    /// Before a change (under the lock): adds the time since the last count to the session's indicators, as working
+    /// when moving with the application and a section on, travelling when moving otherwise, stopped when not moving.
+    /// </summary>
+    private void ContarTempos()
+    {
+        if (identidade is null)
+            return;
+        var agora = DateTime.UtcNow;
+        var decorrido = new Second((float)(agora - contadoAte).TotalSeconds);
+        contadoAte = agora;
+        var indicadores = IndicadoresVeiculo.Criar(configuracao!.SessaoDeTrabalho.ColecaoValorIndicador);
+        if (velocidade <= 0)
+            indicadores.TempoParado = (indicadores.TempoParado ?? Second.Zero) + decorrido;
+        else if (status && secoesLigadas.Contains(true))
+            indicadores.TempoTrabalhando = (indicadores.TempoTrabalhando ?? Second.Zero) + decorrido;
+        else
+            indicadores.TempoTranslado = (indicadores.TempoTranslado ?? Second.Zero) + decorrido;
+        configuracao.SessaoDeTrabalho.ColecaoValorIndicador = indicadores.ListarValores();
+    }
 
     private IReadOnlyList<EstadoSecao> EstadosSecoes()
         => secoes.Select((s, i) => new EstadoSecao(s.Local, (float)s.Largura.Value, s.Local.ToString(), secoesLigadas[i])).ToArray();

@@ -21,10 +21,10 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
     {
         Bus = bus;
         ModeloAplicacaoControladorVeiculoGuia = modeloAplicacaoControladorVeiculoGuia;
-        // Percentages are recomputed only when an indicator property changes, never on a timer.
+        // Percentages are recomputed only when an indicator property changes or Indicadores is replaced, never on a timer.
         indicadores = modeloAplicacaoControladorVeiculoGuia.Indicadores;
         indicadores.PropertyChanged += IndicadoresTempo_PropertyChanged;
-        // The controller model replaces Indicadores, so the subscription follows the current object.
+        // The controller model replaces Indicadores, so the subscription and the percentages follow the current object.
         modeloAplicacaoControladorVeiculoGuia.PropertyChanged += ModeloAplicacaoControladorVeiculoGuia_PropertyChanged;
     }
 
@@ -75,6 +75,7 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
         indicadores.PropertyChanged -= IndicadoresTempo_PropertyChanged;
         indicadores = ModeloAplicacaoControladorVeiculoGuia.Indicadores;
         indicadores.PropertyChanged += IndicadoresTempo_PropertyChanged;
+        IndicadoresTempo_PropertyChanged(indicadores, e);
     }
 
     private void IndicadoresTempo_PropertyChanged(object? sender, PropertyChangedEventArgs e)

@@ -28,6 +28,8 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Cont
 
         /// <summary>A new snapshot with the same (immutable) parts and its own section list.</summary>
         public Controlador Clone() => new Controlador(Identidade, StatusControlador, ConfiguracaoControlador, [.. Secoes]);
+
+        public override string ToString() => $"Status={StatusControlador.Status} CorteSecao={StatusControlador.CorteSecao} Posicao={StatusControlador.Posicao}";
     }
 
     /// <summary>The controller's live state; the vehicle controller builds a new one at every change.</summary>

@@ -43,6 +43,10 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Cont
 
         public override bool Equals(object? obj) => Equals(obj as TSelf);
 
+        /// <summary>The entries that hold a value, e.g. <c>{DistanciaEntreLinhas = 3 m, QuantidadeDeSecoes = 4}</c>.</summary>
+        public override string ToString() =>
+            "{" + string.Join(", ", Listar().Where(v => v.Valor is not null).Select(v => FormattableString.Invariant($"{v.Nome} = {v.Valor}"))) + "}";
+
         public override int GetHashCode()
         {
             var hash = new HashCode();

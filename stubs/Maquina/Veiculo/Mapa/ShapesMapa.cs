@@ -59,6 +59,8 @@ public class InformacaoShapeLinha
     public string? Nome { get; set; }
 
     public LegendWithPaint? Legenda { get; set; }
+
+    public override string ToString() => $"{Nome}[{Linhas.Count}]" + (Linhas.Count > 0 && Linhas[0].Linha.Length > 0 ? $" {Linhas[0].Linha.Points[0]}" : "");
 }
 
 /// <summary>A named polygon layer, visible by default; its polygons are refilled in place.</summary>
@@ -71,6 +73,8 @@ public class InformacaoShapePoligono
     public bool Visivel { get; set; } = true;
 
     public ObservableCollection<ShapePoligono> Poligonos { get; } = [];
+
+    public override string ToString() => $"{Nome}[{Poligonos.Count}]" + (Visivel ? "" : " oculta") + (Poligonos.Count > 0 ? $" {Poligonos[0].Poligono.Points.Count} pontos" : "");
 }
 
 /// <summary>A saved AB line. Its name carries the line type (see TipoDeLinha).</summary>
@@ -121,4 +125,6 @@ public class ManobraInfo(Metre size, bool direita, Position2D position, ArcDegre
     public override bool Equals(object? obj) => Equals(obj as ManobraInfo);
 
     public override int GetHashCode() => HashCode.Combine(Size, Direita, Position, Angle, Paint);
+
+    public override string ToString() => $"{(Direita ? "direita" : "esquerda")} {Size} em {Position} rumo {Angle}";
 }
