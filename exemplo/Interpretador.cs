@@ -78,8 +78,6 @@ public sealed class Interpretador
 
     private Task NaInterface(Func<Task> acao) => terminal.Contexto.Executar(acao);
 
-    private Task NaInterface(Action acao) => terminal.Contexto.Executar(() => { acao(); return Task.CompletedTask; });
-
     private Task ExecutarNaTela(string nome, string argumento)
     {
         var igual = nome.IndexOf('=');

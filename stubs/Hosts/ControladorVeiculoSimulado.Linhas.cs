@@ -139,7 +139,7 @@ public sealed partial class ControladorVeiculoSimulado
                 linhasGuia = new List<GeoPolyLine2D>();
                 linhaZero = linhaSelecionada = 0;
                 padraoImportado = false;
-                eventos.Add(() => Publicar(new EventoVeiculoLinhaAbCriada(GeoPolyLine2D.Zero)));
+                eventos.Add(() => Publicar(new EventoVeiculoLinhaAbCriada()));
                 eventos.Add(() => Publicar(new EventoVeiculoLinhasGuiaCriadas(Array.Empty<GeoPolyLine2D>(), false, 0, 0)));
             }
             else
@@ -332,7 +332,7 @@ public sealed partial class ControladorVeiculoSimulado
 
         GerarLinhas(linha, espacamento, posicao);
         var criadas = LinhasCriadasAtual();
-        eventos.Add(() => Publicar(new EventoVeiculoLinhaAbCriada(linha)));
+        eventos.Add(() => Publicar(new EventoVeiculoLinhaAbCriada()));
         eventos.Add(() => Publicar(criadas));
     }
 
@@ -418,16 +418,9 @@ public sealed partial class ControladorVeiculoSimulado
     /// </summary>
     private static (double X, double Y) Mercator(Position2D posicao, Position2D referencia)
     {
-        const double semiEixo = 6378137.0, achatamento = 1 / 298.257223563;
-        var e = Math.Sqrt(achatamento * (2 - achatamento));
-        double Isometrica(double graus)
-        {
-            var phi = graus * Math.PI / 180;
-            return Math.Asinh(Math.Tan(phi)) - e * Math.Atanh(e * Math.Sin(phi));
-        }
+        static double Isometrica(double graus) => ElipsoideWgs84.LatitudeIsometrica(graus * Math.PI / 180);
 
-        var phiReferencia = referencia.Latitude * Math.PI / 180;
-        var escala = semiEixo * Math.Cos(phiReferencia) / Math.Sqrt(1 - e * e * Math.Sin(phiReferencia) * Math.Sin(phiReferencia));
+        var escala = ElipsoideWgs84.RaioParalelo(referencia.Latitude * Math.PI / 180);
         var deltaLongitude = ((posicao.Longitude - referencia.Longitude + 540) % 360 + 360) % 360 - 180;
         return (deltaLongitude * Math.PI / 180 * escala, (Isometrica(posicao.Latitude) - Isometrica(referencia.Latitude)) * escala);
     }

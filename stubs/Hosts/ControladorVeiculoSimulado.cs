@@ -16,7 +16,6 @@ using Solribex.Maquina.Controladores.Mensagens.Veiculo.ControlandoVeiculoGuia;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo.Enum;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo.Eventos;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo.Eventos.VeiculoGuia;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloBasico;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
@@ -79,9 +78,6 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
 
     private bool receptorLido;
     private bool receptorAberto;
-    private string? porta;
-    private uint? baudrate;
-    private TipoSensorPosicao? antena;
 
     public ControladorVeiculoSimulado(Bus bus, ArmazemDeRegistros registros, IdentidadeDispositivo dispositivo)
     {
@@ -130,8 +126,6 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
 
     /// <summary>Heading, degrees clockwise from north.</summary>
     public double RumoGraus { get { lock (trava) return rumo; } }
-
-    public float VelocidadeKmh { get { lock (trava) return velocidade; } }
 
     #region Host
 
@@ -426,10 +420,7 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
             if (receptorLido)
                 return;
             receptorLido = true;
-            porta = registro.Parametros.Porta;
-            baudrate = registro.Parametros.Baudrate;
-            antena = registro.Parametros.TipoAntena;
-            receptorAberto = !string.IsNullOrEmpty(porta);
+            receptorAberto = !string.IsNullOrEmpty(registro.Parametros.Porta);
         }
     }
 
@@ -448,9 +439,6 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
                 return AvisosComponenteSimulado.Baudrate_Invalido;
 
             receptorAberto = pedido.Abrir;
-            porta = pedido.Porta;
-            baudrate = pedido.Baudrate;
-            antena = pedido.Antena;
             return AvisosComponenteSimulado.Todos_Ok;
         }
     }

@@ -12,8 +12,5 @@ public static class SyncExtensions
     public static ConfiguredTaskAwaitable<T> WithSync<T>(this Task<T> task) => task.ConfigureAwait(true);
 
     /// <summary>Resumes on any thread (ConfigureAwait(false)).</summary>
-    public static ConfiguredTaskAwaitable NoSync(this Task task) => task.ConfigureAwait(false);
-
-    /// <summary>Resumes on any thread (ConfigureAwait(false)).</summary>
     public static ConfiguredTaskAwaitable<T> NoSync<T>(this Task<T> task) => task.ConfigureAwait(false);
 }

@@ -15,8 +15,4 @@ public readonly struct Void : IEquatable<Void>
     public override int GetHashCode() => 0;
 
     public override string ToString() => "()";
-
-    public static bool operator ==(Void left, Void right) => true;
-
-    public static bool operator !=(Void left, Void right) => false;
 }

@@ -257,12 +257,11 @@ public abstract class ModeloAplicacaoControlador : INotifyPropertyChanged, IDisp
     protected async Task AlterarStatusSecao<TAvisos>(object arg) where TAvisos : struct, Enum
     {
         var atual = Controlador;
-        if (atual == null || arg is not ConfiguracaoSecao secao)
+        if (atual == null)
             return;
 
+        var secao = (ConfiguracaoSecao)arg;
         var indice = StatusDasSessoes.IndexOf(secao);
-        if (indice < 0)
-            indice = (int)secao.Local - 1;
         var status = secao.Status;
 
         var aviso = await Bus.Send(new AlterarStatusSecaoControlador<TAvisos>(atual.Identidade, indice, secao.Local, status)).ConfigureAwait(false);

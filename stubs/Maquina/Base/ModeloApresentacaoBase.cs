@@ -34,11 +34,6 @@ public abstract class ModeloApresentacaoBase<TInput, TOutput> : PresentationMode
 
     protected NavigationController NavigationController { get; }
 
-    /// <summary>
-    /// For the host's hardware back button; runs <see cref="VoltarComBackButtonPress"/>.
-    /// </summary>
-    public void BotaoVoltarPressionado() => VoltarComBackButtonPress();
-
     public void Dispose()
     {
         voltar.Dispose();

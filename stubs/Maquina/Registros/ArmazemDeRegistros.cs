@@ -1,12 +1,9 @@
 // Stand-in for the host's record store: keeps the device records in memory and answers the repositories on the bus.
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Controladores.Mensagens.Controladores;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Aplicativos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.DispositivoAplicativos;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.ComponentesTeorico;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.DispositivosAplicando;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.DispositivosControlando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Alarmes;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.DispositivosAplicando;
@@ -242,8 +239,6 @@ public sealed class ArmazemDeRegistros : IDisposable
                 sessao.Secoes = [.. mensagem.Secoes];
             if (mensagem.ColecaoValorIndicador is not null)
                 sessao.ColecaoValorIndicador = [.. mensagem.ColecaoValorIndicador];
-            if (mensagem.Fim is not null)
-                sessao.Fim = mensagem.Fim;
         }
 
         return bus.Publish(new SessaoDeTrabalhoAlterada(sessao), cancellationToken);

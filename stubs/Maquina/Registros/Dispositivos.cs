@@ -1,5 +1,4 @@
 // Stand-in for the program's data types: the device records the record store keeps, and the change events it publishes.
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.ComponentesTeorico;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Mapa.Mapeamento;

@@ -36,9 +36,6 @@ namespace Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados
         public IReadOnlyList<Secao> Secoes { get; internal set; }
 
         public IReadOnlyList<ValorNomeado> ColecaoValorIndicador { get; internal set; }
-
-        /// <summary>When the session ended; null while it runs.</summary>
-        public DateTime? Fim { get; internal set; }
     }
 }
 
@@ -46,7 +43,7 @@ namespace Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho
 {
     /// <summary>
     /// One-way message to the record store: sets the team of session <see cref="Id"/> and each of the
-    /// other values that is given (null keeps the stored one).
+    /// other values that is given (null keeps the stored one). The end time is taken but not kept.
     /// </summary>
     public sealed class AlterarSessaoDeTrabalho
     {
@@ -58,7 +55,6 @@ namespace Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho
             IdentidadeTrabalho = identidadeTrabalho;
             Secoes = secoes;
             ColecaoValorIndicador = colecaoValorIndicador;
-            Fim = fim;
         }
 
         public Guid EquipeId { get; }
@@ -70,7 +66,5 @@ namespace Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho
         public IReadOnlyList<Secao>? Secoes { get; }
 
         public IReadOnlyList<ValorNomeado>? ColecaoValorIndicador { get; }
-
-        public DateTime? Fim { get; }
     }
 }

@@ -19,10 +19,6 @@ public readonly struct Vector2D : IEquatable<Vector2D>
 
     public float Y { get; }
 
-    public static bool operator ==(Vector2D left, Vector2D right) => left.Equals(right);
-
-    public static bool operator !=(Vector2D left, Vector2D right) => !left.Equals(right);
-
     public bool Equals(Vector2D other) => X.Equals(other.X) && Y.Equals(other.Y);
 
     public override bool Equals(object? obj) => obj is Vector2D other && Equals(other);

@@ -29,10 +29,6 @@ public readonly struct Color : IEquatable<Color>
 
     public byte B { get; }
 
-    public static bool operator ==(Color left, Color right) => left.Equals(right);
-
-    public static bool operator !=(Color left, Color right) => !left.Equals(right);
-
     public bool Equals(Color other) => A == other.A && R == other.R && G == other.G && B == other.B;
 
     public override bool Equals(object? obj) => obj is Color other && Equals(other);

@@ -22,10 +22,6 @@ public readonly struct PositionUtm2D : IEquatable<PositionUtm2D>
     /// <summary>The same position as plain metre values.</summary>
     public MetrePoint ToMetrePoint() => new MetrePoint(X.Value, Y.Value);
 
-    public static bool operator ==(PositionUtm2D left, PositionUtm2D right) => left.Equals(right);
-
-    public static bool operator !=(PositionUtm2D left, PositionUtm2D right) => !left.Equals(right);
-
     public bool Equals(PositionUtm2D other) => X == other.X && Y == other.Y;
 
     public override bool Equals(object? obj) => obj is PositionUtm2D other && Equals(other);

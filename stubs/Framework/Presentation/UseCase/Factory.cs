@@ -10,11 +10,6 @@ public class Factory<T>
 {
     private readonly Func<T> create;
 
-    public Factory(Func<T> create)
-    {
-        this.create = create ?? throw new ArgumentNullException(nameof(create));
-    }
-
     /// <summary>
     /// The constructor the container uses: each <see cref="Create"/> resolves <typeparamref name="T"/> from it.
     /// </summary>

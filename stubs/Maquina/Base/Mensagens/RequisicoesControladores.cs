@@ -112,14 +112,19 @@ public sealed class AlterarStatusControlador<TAvisos>(IdentidadeControlador iden
 
 /// <summary>
 /// Turns one section on or off. <see cref="Indice"/> counts from 0 in the order of the start
-/// reply's sections; <see cref="Local"/> is the same section's place.
+/// reply's sections; the section's place is given too, but the controller goes by the index.
 /// </summary>
-public sealed class AlterarStatusSecaoControlador<TAvisos>(IdentidadeControlador identidade, int indice, LocalControlador local, bool status)
-    : RequisicaoControlador<TAvisos>(identidade) where TAvisos : struct, Enum
+public sealed class AlterarStatusSecaoControlador<TAvisos> : RequisicaoControlador<TAvisos> where TAvisos : struct, Enum
 {
-    public int Indice { get; } = indice;
-    public LocalControlador Local { get; } = local;
-    public bool Status { get; } = status;
+    public AlterarStatusSecaoControlador(IdentidadeControlador identidade, int indice, LocalControlador local, bool status)
+        : base(identidade)
+    {
+        Indice = indice;
+        Status = status;
+    }
+
+    public int Indice { get; }
+    public bool Status { get; }
 }
 
 /// <summary>

@@ -13,8 +13,4 @@ public sealed class IdentidadeAlarme(int valor) : IEquatable<IdentidadeAlarme>
     public override int GetHashCode() => Valor;
 
     public override string ToString() => Valor.ToString(System.Globalization.CultureInfo.InvariantCulture);
-
-    public static bool operator ==(IdentidadeAlarme? left, IdentidadeAlarme? right) => left is null ? right is null : left.Equals(right);
-
-    public static bool operator !=(IdentidadeAlarme? left, IdentidadeAlarme? right) => !(left == right);
 }

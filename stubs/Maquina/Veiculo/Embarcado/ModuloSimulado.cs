@@ -27,29 +27,32 @@ namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado
 namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloBasico
 {
     /// <summary>
-    /// Closes (<paramref name="abrir"/> false) or opens (true) the precise serial receiver of the
-    /// device on <paramref name="porta"/> at <paramref name="baudrate"/>, for the antenna given.
-    /// With <paramref name="configurarReceptor"/> the receiver is also set up for that antenna when
-    /// it opens.
+    /// Closes (<see cref="Abrir"/> false) or opens (true) the precise serial receiver of the device on
+    /// <see cref="Porta"/> at <see cref="Baudrate"/>. The set-up flag and the antenna are taken but not
+    /// kept: the vehicle controller does not model the receiver's set-up.
     /// </summary>
-    public class AlterarSensorPosicaoPrecisoSerial(
-        IdentidadeDispositivo dispositivo,
-        bool abrir,
-        string porta,
-        uint baudrate,
-        bool configurarReceptor,
-        TipoSensorPosicao antena) : IRequest<AvisosComponenteSimulado>
+    public class AlterarSensorPosicaoPrecisoSerial : IRequest<AvisosComponenteSimulado>
     {
-        public IdentidadeDispositivo Dispositivo { get; } = dispositivo;
+        public AlterarSensorPosicaoPrecisoSerial(
+            IdentidadeDispositivo dispositivo,
+            bool abrir,
+            string porta,
+            uint baudrate,
+            bool configurarReceptor,
+            TipoSensorPosicao antena)
+        {
+            Dispositivo = dispositivo;
+            Abrir = abrir;
+            Porta = porta;
+            Baudrate = baudrate;
+        }
 
-        public bool Abrir { get; } = abrir;
+        public IdentidadeDispositivo Dispositivo { get; }
 
-        public string Porta { get; } = porta;
+        public bool Abrir { get; }
 
-        public uint Baudrate { get; } = baudrate;
+        public string Porta { get; }
 
-        public bool ConfigurarReceptor { get; } = configurarReceptor;
-
-        public TipoSensorPosicao Antena { get; } = antena;
+        public uint Baudrate { get; }
     }
 }

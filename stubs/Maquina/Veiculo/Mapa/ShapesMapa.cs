@@ -8,27 +8,29 @@ using Solribex.Mathematics.Model.Geographic;
 namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Dados;
 
 /// <summary>
-/// One drawn line, with its index in the layer and the values a legend may colour it by.
+/// One drawn line. The index in the layer and the legend values are taken but not kept: nothing reads them.
 /// </summary>
-public class ShapeLinha(GeoPolyLine2D linha, int indice, float valor1, float valor2, float valor3, float valor4)
+public class ShapeLinha
 {
-    public GeoPolyLine2D Linha { get; } = linha;
+    public ShapeLinha(GeoPolyLine2D linha, int indice, float valor1, float valor2, float valor3, float valor4)
+    {
+        Linha = linha;
+    }
 
-    public int Indice { get; } = indice;
-
-    public IReadOnlyList<float> Valores { get; } = [valor1, valor2, valor3, valor4];
+    public GeoPolyLine2D Linha { get; }
 }
 
 /// <summary>
-/// One drawn polygon, with its index in the layer and the values a legend may colour it by.
+/// One drawn polygon. The index in the layer and the legend values are taken but not kept: nothing reads them.
 /// </summary>
-public class ShapePoligono(GeoPolygon2D poligono, int indice, float valor1, float valor2, float valor3, float valor4)
+public class ShapePoligono
 {
-    public GeoPolygon2D Poligono { get; } = poligono;
+    public ShapePoligono(GeoPolygon2D poligono, int indice, float valor1, float valor2, float valor3, float valor4)
+    {
+        Poligono = poligono;
+    }
 
-    public int Indice { get; } = indice;
-
-    public IReadOnlyList<float> Valores { get; } = [valor1, valor2, valor3, valor4];
+    public GeoPolygon2D Poligono { get; }
 }
 
 /// <summary>A named point layer.</summary>

@@ -10,14 +10,18 @@ using Solribex.Mathematics.Model.Geographic;
 namespace Solribex.Maquina.Controladores.Mensagens.Veiculo.ComandoVeiculoGuiaEspecifico;
 
 /// <summary>
-/// What every guide command carries: the device and the controller it is meant for. The vehicle
-/// controller answers with <see cref="AvisosVeiculoGuia"/> and then publishes its events.
+/// What every guide command carries: the controller it is meant for (the device is given too, and is
+/// the controller's own). The vehicle controller answers with <see cref="AvisosVeiculoGuia"/> and then
+/// publishes its events.
 /// </summary>
-public abstract class ComandoVeiculoGuiaBase(IdentidadeDispositivo dispositivo, IdentidadeControlador controlador) : IRequest<AvisosVeiculoGuia>
+public abstract class ComandoVeiculoGuiaBase : IRequest<AvisosVeiculoGuia>
 {
-    public IdentidadeDispositivo Dispositivo { get; } = dispositivo;
+    protected ComandoVeiculoGuiaBase(IdentidadeDispositivo dispositivo, IdentidadeControlador controlador)
+    {
+        Controlador = controlador;
+    }
 
-    public IdentidadeControlador Controlador { get; } = controlador;
+    public IdentidadeControlador Controlador { get; }
 }
 
 /// <summary>Sets the AB line; <see cref="GeoPolyLine2D.Zero"/> clears it.</summary>

@@ -9,7 +9,5 @@ public class ComandoVeiculoNenhum : ComandoVeiculo
 
 public enum AvisosVeiculoNenhum
 {
-    Todos_Ok = 0,
-    Controlador_Nao_Inicializado,
-    Comando_Nao_Suportado
+    Todos_Ok = 0
 }

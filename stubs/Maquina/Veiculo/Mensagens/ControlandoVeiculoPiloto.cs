@@ -9,7 +9,5 @@ public class ComandoVeiculoPiloto : ComandoVeiculo
 
 public enum AvisosVeiculoPiloto
 {
-    Todos_Ok = 0,
-    Controlador_Nao_Inicializado,
-    Comando_Nao_Suportado
+    Todos_Ok = 0
 }

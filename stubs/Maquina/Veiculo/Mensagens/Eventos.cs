@@ -6,11 +6,8 @@ using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Controladores.Mensagens.Veiculo.Eventos;
 
-/// <summary>An AB line was set (or cleared, with <see cref="GeoPolyLine2D.Zero"/>).</summary>
-public class EventoVeiculoLinhaAbCriada(GeoPolyLine2D linhaAb)
-{
-    public GeoPolyLine2D LinhaAb { get; } = linhaAb;
-}
+/// <summary>An AB line was set or cleared.</summary>
+public class EventoVeiculoLinhaAbCriada;
 
 /// <summary>
 /// The guide lines changed. <see cref="SelectedLineIndex"/> is the line nearest the vehicle and

@@ -19,10 +19,6 @@ public readonly struct Point2D : IEquatable<Point2D>
     /// <summary>The same point with X and Y narrowed to float.</summary>
     public SinglePrecision.Point2D ToSinglePrecision() => new SinglePrecision.Point2D((float)X, (float)Y);
 
-    public static bool operator ==(Point2D left, Point2D right) => left.Equals(right);
-
-    public static bool operator !=(Point2D left, Point2D right) => !left.Equals(right);
-
     public bool Equals(Point2D other) => X.Equals(other.X) && Y.Equals(other.Y);
 
     public override bool Equals(object? obj) => obj is Point2D other && Equals(other);

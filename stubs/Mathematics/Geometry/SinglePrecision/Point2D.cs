@@ -24,10 +24,6 @@ public readonly struct Point2D : IEquatable<Point2D>
         return MathF.Sqrt(dx * dx + dy * dy);
     }
 
-    public static bool operator ==(Point2D left, Point2D right) => left.Equals(right);
-
-    public static bool operator !=(Point2D left, Point2D right) => !left.Equals(right);
-
     public bool Equals(Point2D other) => X.Equals(other.X) && Y.Equals(other.Y);
 
     public override bool Equals(object? obj) => obj is Point2D other && Equals(other);
