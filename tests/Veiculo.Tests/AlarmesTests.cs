@@ -3,7 +3,6 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Senso
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Dados;
 using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Utils;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposAplicacao.Dados;
 using Xunit;
@@ -23,10 +22,6 @@ public class AlarmesTests
 
     private static readonly string[] Pagina1 = ["Nenhum", "SaiuDaBordadura", "QuantidadeBaixasDeSatelite", "DesvioTrajetoria", "VelocidadeAngularMaxima"];
     private static readonly string[] Pagina3 = ["DesvioTrajetoria", "VelocidadeMaxima"];
-
-    private static IdentidadeTrabalhoPorAplicacao Trabalho(Ambiente ambiente) =>
-        new(ambiente.Terminal.Monitor.MonitorDispositivosTrabalhando.Selecionado!.IdentidadeTrabalho!,
-            ambiente.Terminal.Guia.IdentidadeTipoControlador.IdentidadeTipoAplicacao!);
 
     /// <summary>Raises the dozen as the example's <c>alarme N [resumido]</c> does, then opens the alarm list.</summary>
     private static async Task<(Ambiente Ambiente, ModeloApresentacaoListaDeAlarmesHidraulico Tela)> DuziaNaTelaAsync()
@@ -55,7 +50,7 @@ public class AlarmesTests
         guia.ShowPopupAlarmeResumido += n => popupsResumidos.Add(n.ApontamentoAlarmeResumido.Identidade.IdentidadeAlarme.Valor);
 
         await ambiente.ExecutarAsync("alarme 3", "alarme 5 resumido");
-        var trabalho = Trabalho(ambiente);
+        var trabalho = ambiente.Trabalho();
         var veiculo = ambiente.Terminal.Veiculo.Dispositivo;
         var outroDispositivo = new IdentidadeDispositivo(Guid.NewGuid());
         var outraAplicacao = trabalho with { IdentidadeTipoAplicacao = new IdentidadeTipoAplicacao("Pulverizador") };
@@ -79,7 +74,7 @@ public class AlarmesTests
         await using var ambiente = await Ambiente.IniciarAsync();
         var guia = ambiente.Terminal.Guia;
         await ambiente.ExecutarAsync("alarme 1", "alarme 8 resumido");
-        var trabalho = Trabalho(ambiente);
+        var trabalho = ambiente.Trabalho();
         await ambiente.ExecutarAsync("ComandoFinalizar");
 
         // Raised while the guide is stopped: stored, but not taken live.

@@ -1,4 +1,9 @@
 using Exemplo;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Aplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.DispositivoAplicativos;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
+using Xunit;
 
 namespace Veiculo.Tests;
 
@@ -20,6 +25,22 @@ public sealed class Ambiente : IAsyncDisposable
     {
         foreach (var linha in linhas)
             await Interpretador.ExecutarAsync(linha);
+    }
+
+    /// <summary>Stops and starts the guide controller, as a person does from the guide screen.</summary>
+    public Task ReiniciarGuiaAsync() => ExecutarAsync("guia ComandoFinalizar", "guia ComandoInicializar");
+
+    /// <summary>The selected work, for the guide's application.</summary>
+    public IdentidadeTrabalhoPorAplicacao Trabalho() =>
+        new(Terminal.Monitor.MonitorDispositivosTrabalhando.Selecionado!.IdentidadeTrabalho!, Terminal.Guia.IdentidadeTipoControlador.IdentidadeTipoAplicacao!);
+
+    /// <summary>The vehicle's application record (receiver and language settings) in the record store.</summary>
+    public async Task<DispositivoAplicativo<ParametrosAplicativoVeiculo>> AplicativoAsync()
+    {
+        var dispositivo = Terminal.Veiculo.Dispositivo;
+        var obtido = await RepositorioDispositivoAplicativoVeiculo.ObterOuInicializar(Terminal.Bus, dispositivo, dispositivo);
+        Assert.True(obtido.TryGetValue(out var registro, out _));
+        return registro;
     }
 
     /// <summary>Reads the models on the UI thread, as the views do.</summary>

@@ -43,10 +43,8 @@ public class BordaduraSecoesTests
         var obtido = await RepositorioDispositivoControlandoVeiculo.ObterOuInicializar(ambiente.Terminal.Bus, dispositivo, dispositivo,
             IdentidadeTipoControladorVeiculo.Guia, larguras.Select(l => new Metre(l)).ToArray());
         Assert.True(obtido.TryGetValue(out _, out _));
-        await ReiniciarAsync(ambiente);
+        await ambiente.ReiniciarGuiaAsync();
     }
-
-    private static Task ReiniciarAsync(Ambiente ambiente) => ambiente.ExecutarAsync("guia ComandoFinalizar", "guia ComandoInicializar");
 
     private static Task<Position2D[]> PoligonosAsync(Ambiente ambiente, int camada, int indice = 0) => ambiente.LerAsync(() =>
         ambiente.Terminal.Guia.ColecaoDeInformacaoShapePolygonMutable[camada].Poligonos[indice].Poligono.Points.ToArray());
@@ -166,7 +164,7 @@ public class BordaduraSecoesTests
         Assert.Empty(await ambiente.LerAsync(() => guia.ColecaoDeInformacaoShapeLinhaMutable[LinhaASeguir].Linhas));
 
         // The restarted job carries the boundary as its outline; the guide follows it, minus the closing point.
-        await ReiniciarAsync(ambiente);
+        await ambiente.ReiniciarGuiaAsync();
         await ambiente.ExecutarAsync("ComandoRealinharBordaduraCentro");
         Assert.Equal([Inicio, new(-23.499, -47.5), new(-23.499, -47.499), new(-23.5, -47.499)], await LinhaASeguirAsync(ambiente));
         Assert.Equal(0, await ambiente.LerAsync(() => guia.LineNumber));

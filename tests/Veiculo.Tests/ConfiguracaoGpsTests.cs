@@ -53,13 +53,7 @@ public class ConfiguracaoGpsTests
         Assert.IsType<ModeloApresentacaoTelaSelecaoConfiguracaoGps>(await TelaAsync(ambiente));
     }
 
-    private static async Task<ParametrosAplicativoVeiculo> RegistroAsync(Ambiente ambiente)
-    {
-        var dispositivo = ambiente.Terminal.Veiculo.Dispositivo;
-        var obtido = await RepositorioDispositivoAplicativoVeiculo.ObterOuInicializar(ambiente.Terminal.Bus, dispositivo, dispositivo);
-        Assert.True(obtido.TryGetValue(out var registro, out _));
-        return registro.Parametros;
-    }
+    private static async Task<ParametrosAplicativoVeiculo> RegistroAsync(Ambiente ambiente) => (await ambiente.AplicativoAsync()).Parametros;
 
     [Fact]
     public async Task MenuGps_AbreConfiguracoesComOTipo_AntenaSemEntrada_EVolta()
@@ -119,13 +113,11 @@ public class ConfiguracaoGpsTests
     public async Task Configuracoes_CarregamOsValoresGuardados()
     {
         await using var ambiente = await IniciarAsync();
-        var dispositivo = ambiente.Terminal.Veiculo.Dispositivo;
-        var obtido = await RepositorioDispositivoAplicativoVeiculo.ObterOuInicializar(ambiente.Terminal.Bus, dispositivo, dispositivo);
-        Assert.True(obtido.TryGetValue(out var registro, out _));
+        var registro = await ambiente.AplicativoAsync();
         registro.Parametros.Porta = "COM9";
         registro.Parametros.Baudrate = 38400;
         registro.Parametros.TipoAntena = TipoSensorPosicao.U_Blox_EVK_8_GLONASS;
-        await RepositorioDispositivoAplicativoVeiculo.Alterar(ambiente.Terminal.Bus, dispositivo, registro);
+        await RepositorioDispositivoAplicativoVeiculo.Alterar(ambiente.Terminal.Bus, ambiente.Terminal.Veiculo.Dispositivo, registro);
 
         await ambiente.ExecutarAsync(AbrirConfiguracoes);
 

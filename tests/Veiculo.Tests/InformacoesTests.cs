@@ -185,8 +185,6 @@ public class InformacoesTests
     public async Task Idioma_AoIniciarOControlador_VemDoRegistroDoAplicativo()
     {
         await using var ambiente = await Ambiente.IniciarAsync();
-        var bus = ambiente.Terminal.Bus;
-        var dispositivo = ambiente.Terminal.Veiculo.Dispositivo;
         try
         {
             Assert.Equal("pt-BR", LanguageResourcesVeiculo.Culture?.Name);
@@ -196,10 +194,10 @@ public class InformacoesTests
                          (EnumIdioma.EspanholOestePadrão, "es-AR"), ((EnumIdioma)99, "pt-BR"),
                      })
             {
-                Assert.True((await RepositorioDispositivoAplicativoVeiculo.ObterOuInicializar(bus, dispositivo, dispositivo)).TryGetValue(out var registro, out _));
+                var registro = await ambiente.AplicativoAsync();
                 registro.Parametros.Idioma = idioma;
-                await RepositorioDispositivoAplicativoVeiculo.Alterar(bus, dispositivo, registro);
-                await ambiente.ExecutarAsync("guia ComandoFinalizar", "guia ComandoInicializar");
+                await RepositorioDispositivoAplicativoVeiculo.Alterar(ambiente.Terminal.Bus, ambiente.Terminal.Veiculo.Dispositivo, registro);
+                await ambiente.ReiniciarGuiaAsync();
 
                 Assert.Equal(cultura, LanguageResourcesVeiculo.Culture?.Name);
                 if (cultura == "en-US")

@@ -1,7 +1,6 @@
 using System.Globalization;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Sensores;
 using Solribex.Maquina.Controladores.Mensagens.Veiculo.Eventos;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados;
 using Solribex.Mathematics.Model.Geographic;
 using Xunit;
@@ -78,8 +77,7 @@ public class LinhasGuiaTests
         var veiculo = ambiente.Terminal.Veiculo;
         var identidade = veiculo.Identidade;
         Assert.NotNull(identidade);
-        var trabalho = new IdentidadeTrabalhoPorAplicacao(ambiente.Terminal.Monitor.MonitorDispositivosTrabalhando.Selecionado!.IdentidadeTrabalho!,
-            guia.IdentidadeTipoControlador.IdentidadeTipoAplicacao!);
+        var trabalho = ambiente.Trabalho();
 
         // The screens wait up to 2 s for the controller to be gone; the example's line waits 0.3 s.
         await ambiente.ExecutarAsync("guia ComandoFinalizar");

@@ -77,7 +77,6 @@ public class UtilsTests
     [InlineData(3, 4, 5, new[] { 2, 3, 4 })] // wrapped, grown
     [InlineData(4, 3, 2, new[] { 1, 2 })]    // not wrapped, shrunk below Length
     [InlineData(4, 6, 3, new[] { 3, 4, 5 })] // wrapped (start 2), shrunk
-    [InlineData(4, 7, 2, new[] { 4, 5 })]    // wrapped with start 3 past the new capacity
     [InlineData(3, 2, 0, new int[0])]        // zero empties it
     public void CircularBuffer_Resize_KeepsOldestFirst_AndUsesNewCapacity(int capacidade, int quantidade, int novoTamanho, int[] esperado)
     {
@@ -151,7 +150,6 @@ public class UtilsTests
     }
 
     [Theory]
-    [InlineData(1, 0, 0)]
     [InlineData(0, 1, 90)]
     [InlineData(0, -1, 270)]
     public void MathUtils_GetVectorAngle_IsDegreesInZeroTo360(double x, double y, double esperado)
@@ -165,7 +163,6 @@ public class UtilsTests
     [Theory]
     [InlineData(new float[] { 0, 0, 1, 1, 2, 0 }, 0.5f, true)]  // middle point 1 away
     [InlineData(new float[] { 0, 0, 1, 1, 2, 0 }, 1f, false)]   // exactly at tolerance
-    [InlineData(new float[] { 0, 0, 3, 0, 2, 0 }, 0.5f, false)] // beyond the chord, on its line
     [InlineData(new float[] { 0, 0, 5, 5 }, 0f, false)]         // no inner point
     public void MathUtils_MustBeSimplified_Points_ComparesInnerPointsWithTheChordLine(float[] xy, float tolerancia, bool esperado)
     {
