@@ -1,4 +1,3 @@
-using System.IO.Ports;
 using Solribex.Framework.Infraestrutura.Native;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Aplicativos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.DispositivoAplicativos;
@@ -40,6 +39,13 @@ public class ConfiguracaoGpsTests
         }
     }
 
+    /// <summary>Opens the settings screen and drops what it showed on opening (on a machine with no serial port, that it found none).</summary>
+    private static async Task AbrirConfiguracoesAsync(Ambiente ambiente, params string[] botoes)
+    {
+        await ambiente.ExecutarAsync(botoes);
+        Mensagens(ambiente, limpar: true);
+    }
+
     private static Task<object?> TelaAsync(Ambiente ambiente) => ambiente.LerAsync(() => ambiente.Terminal.Navegacao.Current);
 
     private static Task<ModeloApresentacaoConfiguracoesGps> ConfiguracoesAsync(Ambiente ambiente) =>
@@ -70,21 +76,6 @@ public class ConfiguracaoGpsTests
 
         await ambiente.ExecutarAsync("BtnConfigGps", "BtnConfigAntena");
         Assert.IsType<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGpsOld>(await TelaAsync(ambiente));
-    }
-
-    [Fact]
-    public async Task Configuracoes_ListaAsPortasDaMaquina()
-    {
-        await using var ambiente = await IniciarAsync();
-        var portas = SerialPort.GetPortNames();
-
-        await ambiente.ExecutarAsync(AbrirConfiguracoes);
-
-        var configuracoes = await ConfiguracoesAsync(ambiente);
-        var detectadas = await ambiente.LerAsync(() => configuracoes.PortasSeriaisDetectadas.ToArray());
-        // With no port on this machine the screen falls back to its fixed list, after telling the person.
-        Assert.Equal(portas.Length > 0 ? portas : PortasPadrao, detectadas);
-        Assert.Equal(portas.Length > 0 ? [] : new[] { SemPortas }, Mensagens(ambiente));
     }
 
     private sealed class SemPortasSeriais : SerialPortFactory
@@ -135,8 +126,8 @@ public class ConfiguracaoGpsTests
         using var _i = ambiente.Terminal.Bus.RegisterEventHandler<ControladorIniciado>((_, _) => { Interlocked.Increment(ref inicios); return Task.CompletedTask; });
         using var _f = ambiente.Terminal.Bus.RegisterEventHandler<ControladorFinalizado>((_, _) => { Interlocked.Increment(ref finais); return Task.CompletedTask; });
 
-        await ambiente.ExecutarAsync([.. AbrirConfiguracoes,
-            "ParametroNomeDaPortaSerial=COM2", "BaundrateSelecionado=57600", "TipoAntenaSelecionado=U_Blox_EVK_8_GALILEO", "BtnConfirmar"]);
+        await AbrirConfiguracoesAsync(ambiente, AbrirConfiguracoes);
+        await ambiente.ExecutarAsync(["ParametroNomeDaPortaSerial=COM2", "BaundrateSelecionado=57600", "TipoAntenaSelecionado=U_Blox_EVK_8_GALILEO", "BtnConfirmar"]);
         await AguardarMenuGpsAsync(ambiente);
 
         // The receiver had no port yet, so closing it answers that it was not open; reopening it succeeds.
@@ -159,11 +150,11 @@ public class ConfiguracaoGpsTests
         await using var ambiente = await IniciarAsync();
         await ambiente.ExecutarAsync([.. AbrirConfiguracoes, "ParametroNomeDaPortaSerial=COM2", "BtnConfirmar"]);
         await AguardarMenuGpsAsync(ambiente);
-        Mensagens(ambiente, limpar: true);
 
         // The receiver is open now: closing answers Todos_Ok (nothing shown); an unusual baud rate fails the reopen,
         // which is shown, while the value is still stored.
-        await ambiente.ExecutarAsync("BtnConfigGps", "BaundrateSelecionado=1234", "BtnConfirmar");
+        await AbrirConfiguracoesAsync(ambiente, "BtnConfigGps");
+        await ambiente.ExecutarAsync("BaundrateSelecionado=1234", "BtnConfirmar");
         await AguardarMenuGpsAsync(ambiente);
 
         Assert.Equal(new[] { "Erro ao Inicializar a porta Serial: Baudrate_Invalido" }, Mensagens(ambiente));
