@@ -862,11 +862,11 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
             var linhaAb = informacaoLinhasAbGuardadas.Curvas.First(shapeCurva => shapeCurva.Nome == LinhaAbGuardadaSelecionada);
 
-            await Bus.Send(new ComandoVeiculoCriarLinhaAb(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, linhaAb.Curva)).WithSync();
-
             // Whether the line is a free curve is decided from its name. This selects the
             // three-line windows in the guide line handlers.
             curvaLivreCriada = linhaAb.Nome.Contains("CurvaLivre", StringComparison.InvariantCultureIgnoreCase);
+
+            await Bus.Send(new ComandoVeiculoCriarLinhaAb(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, linhaAb.Curva)).WithSync();
         }
 
         private void FuncaoComandoMostrarEsconderBordadura()
@@ -1059,12 +1059,12 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             }
             else
             {
-                var comandoMaquinaDeEstados = new ComandoVeiculoGuiaComandoMaquinaDeEstados(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, ComandoMaquinaDeEstados.FinalizarCriacaoCurvaLivre);
-                await Bus.Send(comandoMaquinaDeEstados).WithSync();
-                criandoLinha = false;
                 // Marks that the lines that follow belong to a free curve, which selects the
                 // narrower drawing windows.
                 curvaLivreCriada = true;
+                var comandoMaquinaDeEstados = new ComandoVeiculoGuiaComandoMaquinaDeEstados(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, ComandoMaquinaDeEstados.FinalizarCriacaoCurvaLivre);
+                await Bus.Send(comandoMaquinaDeEstados).WithSync();
+                criandoLinha = false;
             }
         }
 
@@ -1132,6 +1132,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             var pos2 = pos1.RhumbDestinationPoint(new Length.Metre(25), Sensores.Heading.Value);
 
             var newLine = new GeoPolyLine2D(pos1, pos2);
+            curvaLivreCriada = false;
 
             var comandoCriarLinhaAb = new ComandoVeiculoCriarLinhaAb(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, newLine);
 
@@ -1198,6 +1199,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
                 };
             }
 
+            curvaLivreCriada = false;
             var comandoCriarLinhaAb = new ComandoVeiculoCriarLinhaAb(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, currentLinhaTiroReto);
 
             await Bus.Send(comandoCriarLinhaAb).WithSync();

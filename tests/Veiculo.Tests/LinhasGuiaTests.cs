@@ -149,8 +149,8 @@ public class LinhasGuiaTests
         todas = anunciadas.Linhas;
         zero = anunciadas.Zero;
         Assert.Equal(3, todas[zero].Length);
-        // The model marks the free curve once the finishing command returns: the lines announced during it get 7.
-        Janela(todas, zero - 3, 7, zero, 0, await MapaAsync(ambiente));
+        // The free curve is marked before the finishing command: the lines announced in answer get 3.
+        Janela(todas, zero - 1, 3, zero, 0, await MapaAsync(ambiente));
 
         // From then on: right of the zero line the selected and next line, left of it the previous and selected, on it 3.
         var espacamento = anunciadas.Espacamento;
@@ -204,6 +204,25 @@ public class LinhasGuiaTests
         Perto(new Position2D(-23.5, -46.52071680), linha.Points[1], 1e-6);
         Janela(anunciadas.Linhas, anunciadas.Zero - 3, 7, anunciadas.Zero, 0, await MapaAsync(ambiente));
         Assert.Equal(2, await ambiente.LerAsync(() => guia.LinhasAbGuardadas.Count));
+    }
+
+    [Fact]
+    public async Task Janelas_CurvaLivreTresLinhas_LinhaRetaFeitaOuPintadaDepoisSete()
+    {
+        await using var ambiente = await Ambiente.IniciarAsync();
+        using var anunciadas = new Anunciadas(ambiente);
+
+        async Task JanelaAsync(int quantidade) => Janela(anunciadas.Linhas, anunciadas.Zero - quantidade / 2, quantidade,
+            anunciadas.Zero, 0, await MapaAsync(ambiente));
+
+        await ambiente.ExecutarAsync("ComandoTipoDeLinhaCurvaLivre", "ComandoGravarCurvaLivre", "andar 15", "rumo 30", "andar 15", "ComandoGravarCurvaLivre");
+        await JanelaAsync(3);
+        await ambiente.ExecutarAsync("ComandoAlinharTiroReto");
+        await JanelaAsync(7);
+        await ambiente.ExecutarAsync("LinhaAbGuardadaSelecionada=CurvaLivre 1", "ComandoPintarLinhaAbGuardadaSelecionada");
+        await JanelaAsync(3);
+        await ambiente.ExecutarAsync("ComandoAbrirBussolaTiroRecto", "TiroRetoAngle=120", "ComandoFecharBussolaTiroRecto true");
+        await JanelaAsync(7);
     }
 
     [Fact]
