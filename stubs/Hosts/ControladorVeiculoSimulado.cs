@@ -19,6 +19,7 @@ using Solribex.Maquina.Controladores.Mensagens.Veiculo.Eventos.VeiculoGuia;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloBasico;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Eventos;
 using Solribex.Maquina.Mensagens.ModuloControlador.Controladores.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Eventos;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
@@ -266,7 +267,7 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
             Bordadura(EstadoBordadura.Parada);
             instantaneo = Instantaneo();
             estados = EstadosSecoes();
-            trabalho = new Trabalho(identidadeTrabalho, contorno);
+            trabalho = TrabalhoAtual();
         }
 
         await Publicar(new ControladorIniciado(instantaneo.Identidade, sessao,
@@ -516,6 +517,7 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
             return AvisosVeiculoGuia.Bordadura_Invalida;
         }
 
+        await Publicar(new TrabalhoAlterado(TrabalhoAtual()));
         await Publicar(new EventoVeiculoBordaduraCriada(poligono));
         await Publicar(new EventoVeiculoBordaduraCriadaNaoCriada(true));
         return AvisosVeiculoGuia.Todos_Ok;
@@ -542,11 +544,19 @@ public sealed partial class ControladorVeiculoSimulado : IDisposable
             Bordadura(EstadoBordadura.Parada);
         }
 
+        await Publicar(new TrabalhoAlterado(TrabalhoAtual()));
         await Publicar(new EventoVeiculoBordaduraCriada(pedido.Poligono));
         return AvisosVeiculoGuia.Todos_Ok;
     }
 
-    /// <summary>The closed polygon of the points; it becomes the job's outline.</summary>
+    /// <summary>The job with its outline as it is now.</summary>
+    private Trabalho TrabalhoAtual()
+    {
+        lock (trava)
+            return new Trabalho(identidadeTrabalho, contorno);
+    }
+
+    /// <summary>The closed polygon of the points; it becomes the job's outline, announced with <see cref="TrabalhoAlterado"/>.</summary>
     private GeoPolygon2D AdotarBordadura(IReadOnlyList<Position2D> pontos)
     {
         Position2D[] fechado = pontos[0] == pontos[^1] ? [.. pontos] : [.. pontos, pontos[0]];

@@ -159,13 +159,12 @@ public class BordaduraSecoesTests
     {
         await using var ambiente = await Ambiente.IniciarAsync();
         var guia = ambiente.Terminal.Guia;
-        await ambiente.ExecutarAsync("ComandoImportarBordadura " + Quadrado, "ComandoRealinharBordaduraCentro");
-        // The job started without an outline: nothing is sent.
+        // The job has no outline yet: nothing is sent.
+        await ambiente.ExecutarAsync("ComandoRealinharBordaduraCentro");
         Assert.Empty(await ambiente.LerAsync(() => guia.ColecaoDeInformacaoShapeLinhaMutable[LinhaASeguir].Linhas));
 
-        // The restarted job carries the boundary as its outline; the guide follows it, minus the closing point.
-        await ambiente.ReiniciarGuiaAsync();
-        await ambiente.ExecutarAsync("ComandoRealinharBordaduraCentro");
+        // The imported boundary becomes the job's outline at once; the guide follows it, minus the closing point.
+        await ambiente.ExecutarAsync("ComandoImportarBordadura " + Quadrado, "ComandoRealinharBordaduraCentro");
         Assert.Equal([Inicio, new(-23.499, -47.5), new(-23.499, -47.499), new(-23.5, -47.499)], await LinhaASeguirAsync(ambiente));
         Assert.Equal(0, await ambiente.LerAsync(() => guia.LineNumber));
 

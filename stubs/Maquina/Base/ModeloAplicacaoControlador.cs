@@ -8,6 +8,7 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Componen
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
 using Solribex.Maquina.Controladores.Mensagens.Controladores;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Eventos;
 using Solribex.Maquina.Mensagens.ModuloControlador.Controladores.Dados;
 using Solribex.Presentation.View;
 using EventoComandoControladorAlterado = Solribex.Maquina.Controladores.Mensagens.Controladores.ComandoControladorAlterado;
@@ -54,6 +55,7 @@ public abstract class ModeloAplicacaoControlador : INotifyPropertyChanged, IDisp
         inscricoes.Add(bus.RegisterEventHandler<EventoControladorAlterado>(AoAlterarControlador));
         inscricoes.Add(bus.RegisterEventHandler<EventoComandoControladorAlterado>(AoAlterarComando));
         inscricoes.Add(bus.RegisterEventHandler<SessaoDeTrabalhoAlterada>(AoAlterarSessaoDeTrabalho));
+        inscricoes.Add(bus.RegisterEventHandler<TrabalhoAlterado>(AoAlterarTrabalho));
         inscricoes.Add(bus.RegisterEventHandler<EventoDispositivoAplicandoAlterado>(AoAlterarDispositivoAplicando));
         inscricoes.Add(bus.RegisterEventHandler<EventoDispositivoControlandoAlterado>(AoAlterarDispositivoControlando));
     }
@@ -103,7 +105,7 @@ public abstract class ModeloAplicacaoControlador : INotifyPropertyChanged, IDisp
         }
     }
 
-    /// <summary>The work selected when the controller started; null when none is.</summary>
+    /// <summary>The work selected when the controller started, as it is now; null when none is.</summary>
     protected Trabalho? TrabalhoSelecionado { get; private set; }
 
     /// <summary>The controller's sections, in the controller's order. The collection is kept and refilled.</summary>
@@ -359,6 +361,13 @@ public abstract class ModeloAplicacaoControlador : INotifyPropertyChanged, IDisp
             SessaoDeTrabalhoAlterado();
         });
     }
+
+    /// <summary>While the controller runs, the selected work follows its changes (a new outline, say).</summary>
+    private Task AoAlterarTrabalho(TrabalhoAlterado evento, CancellationToken cancellationToken) => NoContexto(() =>
+    {
+        if (Controlador != null && Equals(TrabalhoSelecionado?.Identidade, evento.Trabalho.Identidade))
+            TrabalhoSelecionado = evento.Trabalho;
+    });
 
     /// <summary>Records of other devices are skipped once this terminal's device is known.</summary>
     private Task AoAlterarDispositivoAplicando(EventoDispositivoAplicandoAlterado evento, CancellationToken cancellationToken)

@@ -88,3 +88,9 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Traba
     /// <summary>A work (a field job) with its outline.</summary>
     public sealed record Trabalho(IdentidadeTrabalho Identidade, Contorno Contorno);
 }
+
+namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Eventos
+{
+    /// <summary>A work changed (its outline, say); it carries the work as it is now.</summary>
+    public sealed record TrabalhoAlterado(Trabalho Trabalho);
+}
