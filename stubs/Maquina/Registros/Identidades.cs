@@ -1,4 +1,4 @@
-// Stand-in for the program's message types: the identities of devices, applications, controllers and works.
+// Stand-in for the program's message types: the identities of devices, applications, controllers and works, and the event that a work changed.
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposAplicacao.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
