@@ -144,8 +144,7 @@ public class CircularBuffer<T> : IEnumerable<T>, SuspendableNotifyPropertyChange
             array = Array.Empty<T>();
             firstElementPosition = 0;
             Length = 0;
-
-            return;
+            size = 0;
         }
 
         Size = size;
@@ -198,16 +197,15 @@ public class CircularBuffer<T> : IEnumerable<T>, SuspendableNotifyPropertyChange
 
     public Collection<T> ToList()
     {
-        return new Collection<T>(array);
+        return new Collection<T>(ToArray());
     }
 
     public T[] ToArray()
     {
         if (array != null)
         {
-            var newArray = array;
-            Array.Resize(ref newArray, Length);
-            return newArray;
+            // A copy of the filled elements in logical order, oldest first.
+            return Enumerable.ToArray(this);
         }
         else
         {
@@ -219,7 +217,7 @@ public class CircularBuffer<T> : IEnumerable<T>, SuspendableNotifyPropertyChange
     {
         if (array != null && Length > 0)
         {
-            return array[Length - 1];
+            return this[Length - 1];
         }
 
         return default;

@@ -15,16 +15,16 @@ public class HeadingBuffer(int size) : CircularBuffer<ArcDegree>(size)
     {
         base.AddToLastPosition(heading);
 
-        // This is the plain arithmetic mean of degree values over all storage slots, divided by
-        // the filled count.
-        AverageHeading = new ArcDegree(array.Sum(x => x.Value) / Length);
+        // The mean direction of the filled headings: the angle of the sum of their unit vectors,
+        // so 350 and 10 degrees average to north, not south.
+        AverageHeading = new ArcDegree(MathUtils.GetVectorAngle(this.Sum(x => Math.Cos(x.Value * Math.PI / 180)), this.Sum(x => Math.Sin(x.Value * Math.PI / 180))));
     }
 
     public new void Add(ArcDegree heading)
     {
         base.Add(heading);
 
-        AverageHeading = new ArcDegree(array.Sum(x => x.Value) / Length);
+        AverageHeading = new ArcDegree(MathUtils.GetVectorAngle(this.Sum(x => Math.Cos(x.Value * Math.PI / 180)), this.Sum(x => Math.Sin(x.Value * Math.PI / 180))));
     }
 
     /// <summary>

@@ -33,7 +33,8 @@ public static class MathUtils
 
     /// <summary>
     /// Perpendicular distance from the point to the infinite line through lineStart and lineEnd,
-    /// not to the segment.
+    /// not to the segment. When the two ends coincide, as on a closed path, it is the distance to
+    /// that point.
     /// </summary>
     private static float DistancePointToLine(Point2D point, Point2D lineStart, Point2D lineEnd)
     {
@@ -45,6 +46,11 @@ public static class MathUtils
 
         var x0 = point.X;
         var y0 = point.Y;
+
+        if (x1 == x2 && y1 == y2)
+        {
+            return (float)Math.Sqrt(Math.Pow(x0 - x1, 2) + Math.Pow(y0 - y1, 2));
+        }
 
         return (float)Math.Abs(((y2 - y1) * x0) - ((x2 - x1) * y0) + (x2 * y1) - (y2 * x1)) / (float)Math.Sqrt(Math.Pow(y2 - y1, 2) + Math.Pow(x2 - x1, 2));
     }

@@ -44,6 +44,22 @@ public class UtilsTests
     }
 
     [Fact]
+    public void CircularBuffer_ToArrayToListAndGetLast_FollowLogicalOrder()
+    {
+        // Capacity 3 after 1..4: storage [4, 2, 3], start 1.
+        var buffer = Buffer(3, 4);
+        var copia = buffer.ToArray();
+        Assert.Equal(new[] { 2, 3, 4 }, copia);
+        Assert.Equal(4, buffer.GetLast());
+
+        copia[0] = 99;
+        Assert.Equal(new[] { 2, 3, 4 }, buffer);
+
+        // A partly filled buffer lists only its filled slots.
+        Assert.Equal(new[] { 1, 2 }, Buffer(4, 2).ToList());
+    }
+
+    [Fact]
     public void CircularBuffer_AddToLastPosition_WhenFull_ShiftsAndWritesLast()
     {
         var buffer = new CircularBuffer<int>(3);
@@ -146,7 +162,13 @@ public class UtilsTests
         buffer.AddToLastPosition(new ArcDegree(50)); Registrar();
         buffer.AddToLastPosition(new ArcDegree(70)); Registrar(); // 30 shifted out
 
-        Assert.Equal(new double[] { 10, 15, 40, 0, 30, 40, 60 }, medias);
+        Assert.Equal(new double[] { 10, 15, 40, 0, 30, 40, 60 }, medias, (a, b) => Math.Abs(a - b) < 1e-9);
+
+        // Headings either side of north average to north, not south.
+        buffer.Clear();
+        buffer.Add(new ArcDegree(350));
+        buffer.Add(new ArcDegree(10));
+        Assert.Equal(0, Math.IEEERemainder(buffer.AverageHeading.Value, 360), 1e-9);
     }
 
     [Theory]
