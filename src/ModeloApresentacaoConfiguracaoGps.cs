@@ -16,6 +16,7 @@ using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Dispos
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloBasico;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
@@ -220,7 +221,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			if (this.ModeloAplicacaoControladorVeiculo.Controlador == null || this.DispositivoAplicativo == null)
 				return;
 
-			var aviso = await this.Bus.Send(new AlterarSensorPosicaoPrecisoSerial(this.ModeloAplicacaoControladorVeiculo.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, false, this.DispositivoAplicativo.Parametros.Porta, this.DispositivoAplicativo.Parametros.Baudrate.Value, true, this.DispositivoAplicativo.Parametros.TipoAntena.Value)).WithSync();
+			var aviso = await this.Bus.Send(new AlterarSensorPosicaoPrecisoSerial(this.ModeloAplicacaoControladorVeiculo.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, false, this.DispositivoAplicativo.Parametros.Porta, this.DispositivoAplicativo.Parametros.Baudrate ?? 115200, true, this.DispositivoAplicativo.Parametros.TipoAntena ?? TipoSensorPosicao.U_Blox_EVK_8_GPS)).WithSync();
 
 			// A failed close is only reported. Saving and reopening still go ahead.
 			if (aviso != AvisosComponenteSimulado.Todos_Ok)
@@ -232,8 +233,13 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			this.DispositivoAplicativo.Parametros.Baudrate = this.BaundrateSelecionado;
 			this.DispositivoAplicativo.Parametros.TipoAntena = this.TipoAntenaSelecionado;
 
-			// The settings are saved before reopening, so they persist even if the reopen fails.
+			// The settings are saved before reopening, so they persist even if the reopen fails. A
+			// failed save is reported like a failed close or reopen.
 			var aviso2 = await RepositorioDispositivoAplicativoVeiculo.Alterar(this.Bus, this.ModeloAplicacaoControladorVeiculo.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, this.DispositivoAplicativo).WithSync();
+			if (aviso2 != AvisosDispositivoAplicativo.Todos_Ok)
+			{
+				await this.MessageDialog.ShowAsync(aviso2.ToString(), "Erro ao Salvar a configuracao do GPS", EventLevel.Error).WithSync();
+			}
 
 			// The receiver is reopened with the values on screen, not the stored copy.
 			var aviso3 = await this.Bus.Send(new AlterarSensorPosicaoPrecisoSerial(this.ModeloAplicacaoControladorVeiculo.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, true, this.ParametroNomeDaPortaSerial, this.BaundrateSelecionado, true, this.TipoAntenaSelecionado)).WithSync();
@@ -242,7 +248,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 				await this.MessageDialog.ShowAsync(aviso3.ToString(), "Erro ao Inicializar a porta Serial", EventLevel.Error).WithSync();
 			}
 
-			// The controller restarts even when closing or opening reported an error.
+			// The controller restarts even when closing, saving or opening reported an error.
 			await this.ReiniciarControlador(CancellationToken.None);
 		}
 
@@ -272,8 +278,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 					this.PortasSeriaisDetectadas.Add("/dev/cu.usbserial-14410");
 					this.PortasSeriaisDetectadas.Add("COM1");
 					this.PortasSeriaisDetectadas.Add("COM2");
-					this.PortasSeriaisDetectadas.Add("dev/ttyHSL0");
-					this.PortasSeriaisDetectadas.Add("dev/ttyHSL1");
+					this.PortasSeriaisDetectadas.Add("/dev/ttyHSL0");
+					this.PortasSeriaisDetectadas.Add("/dev/ttyHSL1");
 				}
 				;
 			}, portaSerial);

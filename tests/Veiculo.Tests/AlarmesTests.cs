@@ -160,21 +160,18 @@ public class AlarmesTests
     }
 
     [Fact]
-    public async Task TipoDeAlarmeSelecionado_FiltraPeloNomeNoProximoLoadPagedItems_TracosMostraTodos()
+    public async Task TipoDeAlarmeSelecionado_FiltraPeloNomeDesdeAPrimeiraPagina_TracosMostraTodos()
     {
         var (ambiente, tela) = await DuziaNaTelaAsync();
         await using var descarte = ambiente;
 
-        await ambiente.ExecutarAsync("TipoDeAlarmeSelecionado=DesvioTrajetoria");
-        Assert.Equal(Pagina1, Nomes((await PaginaAsync(ambiente, tela)).Linhas));
-
-        await ambiente.ExecutarAsync("LoadPagedItems()");
-        var (_, total, linhas) = await PaginaAsync(ambiente, tela);
-        Assert.Equal(1, total);
+        await ambiente.ExecutarAsync("ComandoLastPage", "TipoDeAlarmeSelecionado=DesvioTrajetoria");
+        var (pagina, total, linhas) = await PaginaAsync(ambiente, tela);
+        Assert.Equal((1, 1), (pagina, total));
         Assert.Equal(["DesvioTrajetoria", "DesvioTrajetoria", "DesvioTrajetoria"], Nomes(linhas));
         Assert.Equal([true, false, false], linhas.Select(l => l.AlarmeResumido));
 
-        await ambiente.ExecutarAsync("TipoDeAlarmeSelecionado=---", "LoadPagedItems()");
+        await ambiente.ExecutarAsync("TipoDeAlarmeSelecionado=---");
         (_, total, linhas) = await PaginaAsync(ambiente, tela);
         Assert.Equal(3, total);
         Assert.Equal(Pagina1, Nomes(linhas));

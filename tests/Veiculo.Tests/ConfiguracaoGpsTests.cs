@@ -15,7 +15,7 @@ namespace Veiculo.Tests;
 /// <summary>The GPS menu and the receiver settings screen, driven as the example drives them.</summary>
 public class ConfiguracaoGpsTests
 {
-    private static readonly string[] PortasPadrao = ["/dev/cu.usbserial-14410", "COM1", "COM2", "dev/ttyHSL0", "dev/ttyHSL1"];
+    private static readonly string[] PortasPadrao = ["/dev/cu.usbserial-14410", "COM1", "COM2", "/dev/ttyHSL0", "/dev/ttyHSL1"];
     private const string SemPortas = "Nenhum porta encontrada, exibindo as portas seriais padrao";
 
     /// <summary>From the installation menu: the GPS menu, then its settings screen.</summary>
@@ -142,6 +142,23 @@ public class ConfiguracaoGpsTests
         var configuracoes = await ConfiguracoesAsync(ambiente);
         Assert.Equal(("COM2", 57600u, TipoSensorPosicao.U_Blox_EVK_8_GALILEO), await ambiente.LerAsync(() =>
             (configuracoes.ParametroNomeDaPortaSerial, configuracoes.BaundrateSelecionado, configuracoes.TipoAntenaSelecionado)));
+    }
+
+    [Fact]
+    public async Task Confirmar_RegistroSemBaudrateNemAntena_GuardaOsValoresDaTela()
+    {
+        await using var ambiente = await IniciarAsync();
+        var registro = await ambiente.AplicativoAsync();
+        registro.Parametros.Baudrate = null;
+        registro.Parametros.TipoAntena = null;
+        await RepositorioDispositivoAplicativoVeiculo.Alterar(ambiente.Terminal.Bus, ambiente.Terminal.Veiculo.Dispositivo, registro);
+
+        await AbrirConfiguracoesAsync(ambiente, AbrirConfiguracoes);
+        await ambiente.ExecutarAsync("BaundrateSelecionado=57600", "BtnConfirmar");
+        await AguardarMenuGpsAsync(ambiente);
+
+        var guardado = await RegistroAsync(ambiente);
+        Assert.Equal(((uint?)57600, (TipoSensorPosicao?)TipoSensorPosicao.U_Blox_EVK_8_GPS), (guardado.Baudrate, guardado.TipoAntena));
     }
 
     [Fact]

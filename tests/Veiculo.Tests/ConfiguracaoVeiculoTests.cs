@@ -189,6 +189,10 @@ public class ConfiguracaoVeiculoTests
         await using var a = await Ambiente.IniciarAsync();
         await a.ExecutarAsync("BtnConfigGps", "BtnConfigAntena");
 
+        // Centre needs no typing, so choosing it enables saving.
+        await a.ExecutarAsync("ComandoTrocaCentro");
+        Assert.True(await a.LerAsync(() => ((ModeloApresentacaoConfiguracaoDeslocamentoAntenaGpsOld)a.Terminal.Navegacao.Current!).IsSaveButtonEnabled));
+
         await a.ExecutarAsync("ComandoTrocaDireita", "TextoKeyboard=12.5", "ComandoSalvar");
         Assert.Equal(new Metre(0.125), Registro(a).Parametros.DeslocamentoAntenaX);
 
@@ -215,7 +219,10 @@ public class ConfiguracaoVeiculoTests
         });
         var antes = Sessao(a);
 
-        await a.ExecutarAsync("BtnConfigVeiculo", "BtnConfigDeslocamentoImplementoY", "ComandoTrocaUp", "TextoKeyboard=250", "ComandoSalvar", "esperar 2500");
+        await a.ExecutarAsync("BtnConfigVeiculo", "BtnConfigDeslocamentoImplementoY", "ComandoTrocaCentro");
+        Assert.True(await a.LerAsync(() => ((ModeloApresentacaoConfiguracaoDeslocamentoImplementoGpsOld)a.Terminal.Navegacao.Current!).IsSaveButtonEnabled));
+
+        await a.ExecutarAsync("ComandoTrocaUp", "TextoKeyboard=250", "ComandoSalvar", "esperar 2500");
 
         Assert.Contains(antes!.Value, sessoesAlteradas);
         // The magnitude in metres with the centre, down and up choices; no sign.

@@ -129,6 +129,15 @@ public class InformacoesTests
             antigo.TempoParado = new Second(5);
             atual.TempoParado = null;
         }));
+
+        // Past midnight the seconds of the day start again below the last update's; the report still follows.
+        typeof(ModeloApresentacaoConfiguracaoRelatorio).GetField("timeIndicador", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .SetValue(relatorio, 86400);
+        Assert.Equal(new[] { "50.00%", "50.00%", "0.00%" }, await ambiente.LerAsync(() =>
+        {
+            atual.TempoTranslado = new Second(60);
+            return new[] { relatorio.EnTransladoPorcentagem, relatorio.TrabalhadoPorcentagem, relatorio.ParadoPorcentagem };
+        }));
     }
 
     private static IndicadoresVeiculo Indicadores(float translado, float trabalhando, float parado) => new()

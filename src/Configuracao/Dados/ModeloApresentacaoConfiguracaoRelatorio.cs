@@ -81,9 +81,9 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
     private void IndicadoresTempo_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
         // Throttles recalculation to at most once per wall-clock second, however often the
-        // indicators fire.
+        // indicators fire. Any other second counts, so the count starting again at midnight does too.
         int segundosAtual = (int)DateTime.Now.TimeOfDay.TotalSeconds;
-        if (segundosAtual - timeIndicador >= 1)
+        if (segundosAtual != timeIndicador)
         {
             timeIndicador = segundosAtual;
             // A null time counts as zero, so a missing indicator adds nothing to the total.
@@ -91,6 +91,12 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
                 (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoTranslado ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero) +
                 (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoTrabalhando ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero) +
                 (ModeloAplicacaoControladorVeiculoGuia.Indicadores.TempoParado ?? Solribex.Mathematics.Model.Dimensions.Time.Second.Zero);
+
+            // With no time counted yet every share is 0.00%, not 0 / 0.
+            if (tempoTotal == Solribex.Mathematics.Model.Dimensions.Time.Second.Zero)
+            {
+                tempoTotal = new Solribex.Mathematics.Model.Dimensions.Time.Second(1);
+            }
 
             // Each share is its time over the sum of the three. For example, 30 s travelling, 60 s
             // working and 10 s stopped give 30.00%, 60.00% and 10.00%.

@@ -145,10 +145,12 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Da
             get => tipoDeAlarmeSelecionado;
             set
             {
-                // Changing the filter does not reload the page or reset CurrentPage by itself.
+                // Changing the filter shows the filtered list again from its first page.
                 if (string.Equals(tipoDeAlarmeSelecionado, value, StringComparison.Ordinal)) return;
                 tipoDeAlarmeSelecionado = value;
                 OnPropertyChanged(nameof(TipoDeAlarmeSelecionado));
+                CurrentPage = 1;
+                LoadPagedItems();
             }
         }
         public int TotalPages
@@ -177,8 +179,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Da
                         // pages, and 0 records give 1.
                         TotalPages = Math.Max(1, (int)Math.Ceiling((double)listTodasAlarmes.Count / itemsPerPage));
                         // CurrentPage is 1-based, so page 3 skips 10 items and takes up to 5.
-                        // CurrentPage is not clamped to TotalPages here; if the list shrinks, the
-                        // page may come out empty.
+                        // If the list shrinks, CurrentPage moves back to the new last page.
+                        CurrentPage = Math.Min(CurrentPage, TotalPages);
                         var itemsForPage = listTodasAlarmes.Skip((CurrentPage - 1) * itemsPerPage).Take(itemsPerPage); // Carrega os itens da página atual
 
                         // The page collection is cleared and refilled item by item, so bound views
@@ -196,6 +198,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Da
                         // are counted and paged.
                         var tipoDeAlarme = listTodasAlarmes.Where(x => x.Name == TipoDeAlarmeSelecionado).ToArray();
                         TotalPages = Math.Max(1, (int)Math.Ceiling((double)tipoDeAlarme.Length / itemsPerPage));
+                        CurrentPage = Math.Min(CurrentPage, TotalPages);
                         var itemsForPage = tipoDeAlarme.Skip((CurrentPage - 1) * itemsPerPage).Take(itemsPerPage); // Carrega os itens da página atual
 
                         PaginacaoAlarmes.Clear();

@@ -185,7 +185,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
                 textoKeyboard = value;
                 OnPropertyChanged(nameof(TextoKeyboard));
                 // Any change to the keypad text enables saving, including changes made by
-                // SelectLabel when a side is chosen. Nothing here turns saving off again.
+                // SelectLabel when a side is chosen; choosing centre enables it too. Nothing here
+                // turns saving off again.
                 IsSaveButtonEnabled = true;
             }
         }
@@ -307,11 +308,13 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
 
         /// <summary>
         /// Choosing centre hides the keypad and selects no label, but leaves TextoKeyboard
-        /// unchanged. The save still works because the centre branch ignores the text.
+        /// unchanged. The save still works because the centre branch ignores the text, and it is
+        /// enabled here since no text need be typed.
         /// </summary>
         private Task TrocaImagemCentro()
         {
             CheckButtonCentro = true;
+            IsSaveButtonEnabled = true;
             ImagemCentro = true;
             ImagemEsquerda = false;
             ImagemDireita = false;

@@ -386,9 +386,10 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
             CheckButtonDown = false;
             CheckButtonUp = false;
             TecladoNum = false;
-            // Centre resets the keypad text to "0". Because the setter also enables saving, a
-            // centre save then writes zero.
+            // Centre resets the keypad text to "0" and enables saving (the setter does not when the
+            // text was "0" already), so a centre save then writes zero.
             TextoKeyboard = "0";
+            IsSaveButtonEnabled = true;
             SelectLabel(LabelSelectedConfigImplementoGps.Nenhum);
             return Task.CompletedTask;
         }

@@ -226,7 +226,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
                 List<string> pn = new List<string>()
                 {
                     "/dev/cu.usbserial-14410",
-                    "COM1", "COM2", "dev/ttyHSL0", "dev/ttyHSL1"
+                    "COM1", "COM2", "/dev/ttyHSL0", "/dev/ttyHSL1"
                 };
                 portNames.AddRange(pn);
            
@@ -251,8 +251,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
                         ListaPortasSeriais.Add("/dev/cu.usbserial-14410");
                         ListaPortasSeriais.Add("COM1");
                         ListaPortasSeriais.Add("COM2");
-                        ListaPortasSeriais.Add("dev/ttyHSL0");
-                        ListaPortasSeriais.Add("dev/ttyHSL1");
+                        ListaPortasSeriais.Add("/dev/ttyHSL0");
+                        ListaPortasSeriais.Add("/dev/ttyHSL1");
                     }
                     
                 }, portNames

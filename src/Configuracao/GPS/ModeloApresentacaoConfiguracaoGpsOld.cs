@@ -174,8 +174,8 @@ public abstract class ModeloApresentacaoConfiguracaoGpsOld : PresentationModelBa
                     "/dev/cu.usbserial-14410",
                     "COM1",
                     "COM2",
-                    "dev/ttyHSL0",
-                    "dev/ttyHSL1",
+                    "/dev/ttyHSL0",
+                    "/dev/ttyHSL1",
                 }
             );
         }
@@ -199,8 +199,8 @@ public abstract class ModeloApresentacaoConfiguracaoGpsOld : PresentationModelBa
                     ListaPortasSeriais.Add("/dev/cu.usbserial-14410");
                     ListaPortasSeriais.Add("COM1");
                     ListaPortasSeriais.Add("COM2");
-                    ListaPortasSeriais.Add("dev/ttyHSL0");
-                    ListaPortasSeriais.Add("dev/ttyHSL1");
+                    ListaPortasSeriais.Add("/dev/ttyHSL0");
+                    ListaPortasSeriais.Add("/dev/ttyHSL1");
                 }
         }, nomesPortas);
     }

@@ -137,8 +137,8 @@ public class ModeloApresentacaoConfiguracaoSecaoVeiculo : PresentationModelBase<
         return Task.CompletedTask;
     }
     /// <summary>
-    /// Returns without saving when there is no identity or device monitor, or when either text
-    /// field fails to parse.
+    /// Returns without saving when there is no identity or device monitor, when either text
+    /// field fails to parse, or when the count is negative.
     /// </summary>
     private async Task TaskSalvar()
     {
@@ -157,7 +157,7 @@ public class ModeloApresentacaoConfiguracaoSecaoVeiculo : PresentationModelBase<
             return;
         }
 
-        if (!int.TryParse(this.TextoNumeroSecoes, out var numeroSecoes))
+        if (!int.TryParse(this.TextoNumeroSecoes, out var numeroSecoes) || numeroSecoes < 0)
         {
             return;
         }
