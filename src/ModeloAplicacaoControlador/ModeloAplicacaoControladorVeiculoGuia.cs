@@ -446,16 +446,14 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
         /// <summary>
         /// Section cut is changed first, and only while the controller has CorteSecao set. After
-        /// that the status change for the section is started.
+        /// that the status of the section is changed.
         /// </summary>
-        private async Task<Task> CheckCorteAutomaticoAlterarStatusSecao(object arg)
+        private async Task CheckCorteAutomaticoAlterarStatusSecao(object arg)
         {
             if (Controlador?.StatusControlador?.CorteSecao == true)
                 await AlterarCorteSecao().WithSync();
 
-            // The task from the base call is returned as the result, not awaited here. Awaiting
-            // this method therefore only waits for the section cut step.
-            return base.AlterarStatusSecao<AvisosVeiculoGuia>(arg);
+            await base.AlterarStatusSecao<AvisosVeiculoGuia>(arg).WithSync();
         }
 
         #endregion
@@ -580,17 +578,17 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             // While planning is not complete, only a window of lines around the selected one is
             // drawn. A straight or AB line gets seven lines (selected −3 … +3). A free curve gets
             // three (selected −1 … +1). For example, with selected 5 the seven-line window is
-            // lines 2 to 8. GetRange throws if the window runs past either end, so the selected
-            // index must sit at least 3 lines from both ends (1 line for a free curve).
+            // lines 2 to 8. Near either end, or with fewer lines, the window keeps only the lines
+            // that exist: with selected 1 it is lines 0 to 4.
             if (!notification.PlanejamentoCompleto && tudasAsLinhasGuia.Count >= 3)
             {
                 if(!curvaLivreCriada)
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 3, 7);
+                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
                 }
                 else
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 1, 3);
+                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
                 }
             }
             else
@@ -667,26 +665,27 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             }
             else if (!curvaLivreCriada)
             {
-                // Same seven-line window as in LinhasGuiaCriadas. The selected line must have
-                // three lines on each side, or GetRange throws.
-                lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 3, 7);
+                // Same seven-line window as in LinhasGuiaCriadas, cut short at either end of the
+                // list.
+                lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
             }
             else
             {
                 // For a free curve, the window depends on which side of the zero line the
                 // selection is. Positive: the selected line and the next one. Negative: the
-                // previous line and the selected one. Zero: one line on each side.
+                // previous line and the selected one. Zero: one line on each side. At either end
+                // of the list only the lines that exist are drawn.
                 if(selectedIndex > 0)
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex, 2);
+                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex).ToList();
                 }
                 else if(selectedIndex < 0)
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 1, 2);
+                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 1).Skip(notification.SelectedLineIndex - 1).ToList();
                 }
                 else
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 1, 3);
+                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
                 }
             }
 

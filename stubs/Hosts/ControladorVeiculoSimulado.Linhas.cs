@@ -24,13 +24,6 @@ public sealed partial class ControladorVeiculoSimulado
     /// <summary>Parallels generated on each side of the zero line.</summary>
     private const int LinhasPorLado = 10;
 
-    /// <summary>
-    /// Lines kept on each side of the selected one, for the guide controller's 7-line window. Also used
-    /// for free curves (which need only 1): the guide controller learns that a line is a free curve only
-    /// after the command that creates or paints it returns, so the first window it draws is the 7-line one.
-    /// </summary>
-    private const int MargemSelecao = 3;
-
     /// <summary>Step of a left, right, forward or back realign: a fixed 0.1 m nudge.</summary>
     private const double PassoRealinhamento = 0.1;
 
@@ -393,10 +386,7 @@ public sealed partial class ControladorVeiculoSimulado
         return (Math.Cos(radianos), -Math.Sin(radianos));
     }
 
-    /// <summary>
-    /// Index of the line nearest the position (each line taken as running on past its ends), kept
-    /// <see cref="MargemSelecao"/> lines from either end while the guide controller draws a window.
-    /// </summary>
+    /// <summary>Index of the line nearest the position (each line taken as running on past its ends).</summary>
     private int MaisProxima(Position2D posicao)
     {
         if (linhasGuia.Count == 0)
@@ -405,11 +395,7 @@ public sealed partial class ControladorVeiculoSimulado
         var distancias = linhasGuia
             .Select(l => DistanciaDaOrigem(l.Points.Select(p => Mercator(p, posicao)).ToArray()))
             .ToArray();
-        var indice = Array.IndexOf(distancias, distancias.Min());
-
-        return !padraoImportado && linhasGuia.Count >= 2 * MargemSelecao + 1
-            ? Math.Clamp(indice, MargemSelecao, linhasGuia.Count - 1 - MargemSelecao)
-            : indice;
+        return Array.IndexOf(distancias, distancias.Min());
     }
 
     /// <summary>

@@ -124,6 +124,14 @@ public class LinhasGuiaTests
         Janela(todas, zero - 1, 7, zero + 2, 2, await MapaAsync(ambiente));
         await ambiente.ExecutarAsync(Andar(-3.4 * espacamento));
         Janela(todas, zero - 4, 7, zero - 1, -1, await MapaAsync(ambiente));
+
+        // On the outermost lines (10 each side), and when the lines come again there, the window holds the lines there are.
+        await ambiente.ExecutarAsync(Andar(11.4 * espacamento));
+        Janela(todas, zero + 7, 4, zero + 10, 10, await MapaAsync(ambiente));
+        await ambiente.ExecutarAsync("ComandoRealinharDireita");
+        Janela(anunciadas.Linhas, zero + 7, 4, zero + 10, 10, await MapaAsync(ambiente));
+        await ambiente.ExecutarAsync(Andar(-20.4 * espacamento));
+        Janela(anunciadas.Linhas, 0, 4, 0, -10, await MapaAsync(ambiente));
     }
 
     [Fact]
@@ -160,6 +168,12 @@ public class LinhasGuiaTests
         Janela(todas, zero - 2, 2, zero - 1, -1, await MapaAsync(ambiente));
         await ambiente.ExecutarAsync(Andar(1.2 * espacamento));
         Janela(todas, zero - 1, 3, zero, 0, await MapaAsync(ambiente));
+        // On the outermost lines only the selected one is left.
+        await ambiente.ExecutarAsync(Andar(10.2 * espacamento));
+        Janela(todas, zero + 10, 1, zero + 10, 10, await MapaAsync(ambiente));
+        await ambiente.ExecutarAsync(Andar(-20.4 * espacamento));
+        Janela(todas, zero - 10, 1, zero - 10, -10, await MapaAsync(ambiente));
+        await ambiente.ExecutarAsync(Andar(10.2 * espacamento));
 
         // New lines of a free curve (line +1 made the zero line) get the 3-line window around the selected one.
         await ambiente.ExecutarAsync(Andar(espacamento), "ComandoRealinharZero");
@@ -331,7 +345,7 @@ public class LinhasGuiaTests
     }
 
     [Fact]
-    public async Task LinhaSelecionadaMudada_SemLinhas_ComOutraContagem_OuSemMudanca_EIgnorada()
+    public async Task LinhaSelecionadaMudada_SemLinhas_ComOutraContagem_OuSemMudanca_EIgnorada_PoucasLinhasTodasDesenhadas()
     {
         await using var ambiente = await Ambiente.IniciarAsync();
         var guia = ambiente.Terminal.Guia;
@@ -358,5 +372,11 @@ public class LinhasGuiaTests
 
         await Publicar(new EventoVeiculoLinhaSelecionadaMudada(5, 4, 9, false));
         Janela(linhas, 2, 7, 5, 1, await MapaAsync(ambiente));
+
+        // Fewer than seven lines: the window holds the lines there are.
+        await Publicar(new EventoVeiculoLinhasGuiaCriadas(linhas[..4], false, 1, 1));
+        Janela(linhas, 0, 4, 1, 0, await MapaAsync(ambiente));
+        await Publicar(new EventoVeiculoLinhaSelecionadaMudada(3, 1, 4, false));
+        Janela(linhas, 0, 4, 3, 2, await MapaAsync(ambiente));
     }
 }
