@@ -328,10 +328,10 @@ public abstract class ModeloAplicacaoControladorVeiculo
     /// Moves to the view's synchronization context first so the property changes are raised on the
     /// UI thread.
     /// </summary>
-    public void CenterVehicleOnScreen()
+    public async void CenterVehicleOnScreen()
     {
         // Operando as propriedades na mesma Thread em que se encontra a View, evitando erro de acesso cruzado.
-        ContextSwitcher.SwitchTo(SynchronizationContext);
+        await ContextSwitcher.SwitchTo(SynchronizationContext);
 
         // Each mode is switched off and back on so that property-change notifications fire even
         // though the final values match the starting ones. The order nests the changes:
@@ -507,9 +507,8 @@ public abstract class ModeloAplicacaoControladorVeiculo
         if (Math.Abs(larguraTotalImplemento - larguraReal) > 0.1 && ParametrosEditavel.DistanciaEntreLinhas != new Metre(larguraReal))
         {
             ParametrosEditavel.DistanciaEntreLinhas = new Metre(larguraReal);
-            // Not awaited, so this handler returns before the save finishes and any failure is not
-            // seen here.
-            ComandoAlterarParametroVeiculo();
+            // The handler finishes with the save, so a failure reaches the publisher.
+            return ComandoAlterarParametroVeiculo();
         }
 
         return Task.CompletedTask;
@@ -560,15 +559,17 @@ public abstract class ModeloAplicacaoControladorVeiculo
 
         if(resultadoObterDispositivoAplicando.TryGetValue(out DispositivoAplicando<MetasSensorVeiculo, MetasAlarmeVeiculo, MetasIndicadorVeiculo, ParametroTipoAplicacaoVeiculo> dispositivoAplicando, out AvisosDispositivoAplicando aviso))
         {
-            // Only the parameters are copied onto the applying device; the editable metas are not
-            // written by this command.
+            // The editable metas and parameters are copied onto the applying device.
+            dispositivoAplicando.MetasSensor = MetasSensorEditavel;
+            dispositivoAplicando.MetasAlarme = MetasAlarmeEditavel;
+            dispositivoAplicando.MetasIndicador = MetasIndicadorEditavel;
             dispositivoAplicando.Parametros = ParametrosEditavel;
 
             var alterarDispositivoAplicando = await RepositorioDispositivoAplicandoVeiculo.Alterar(Bus, SessaoDoDispositivo.Identidade.IdentidadeDispositivo, dispositivoAplicando, new CancellationToken()).WithSync();
 
-            // The result of the save is shown every time, at error level, whether or not it
-            // succeeded.
-            await MessageDialog.ShowAsync(alterarDispositivoAplicando.ToString(), null, EventLevel.Error, MessageDialogResult.Ok).WithSync();
+            // The result of the save is shown, at error level, only when it failed.
+            if (alterarDispositivoAplicando != AvisosDispositivoAplicando.Todos_Ok)
+                await MessageDialog.ShowAsync(alterarDispositivoAplicando.ToString(), null, EventLevel.Error, MessageDialogResult.Ok).WithSync();
         }
         else
         {

@@ -17,6 +17,8 @@ using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Utils;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 using Solribex.Mathematics.Model.Dimensions.Length;
+using Solribex.Mathematics.Model.Dimensions.Speed;
+using Solribex.Mathematics.Model.Dimensions.Time;
 using Solribex.Mathematics.Model.Geographic;
 using Xunit;
 
@@ -101,17 +103,24 @@ public class ConfiguracaoVeiculoTests
     }
 
     [Fact]
-    public async Task ComandoAlteraMetas_GuardaOsParametrosNoDispositivoAplicando_EMostraOResultado()
+    public async Task ComandoAlteraMetas_GuardaOsParametrosEAsMetasNoDispositivoAplicando_SemDialogoQuandoOk()
     {
         await using var a = await Ambiente.IniciarAsync();
+        var guia = a.Terminal.Guia;
+        // Fields the view binds: the speed and time metas, as they are typed in.
+        await a.LerAsync(() => guia.MetasSensorEditavel.VelocidadeMinima = new KilometrePerHour(2));
+        await a.LerAsync(() => guia.MetasIndicadorEditavel.TempoParadoMaximo = new Second(60));
 
-        await a.ExecutarAsync("ParametrosEditavel.DistanciaEntreLinhas=4", "ComandoAlteraMetas");
+        await a.ExecutarAsync("ParametrosEditavel.DistanciaEntreLinhas=4", "MetasAlarmeEditavel.DesvioTrajetoria=1.5", "ComandoAlteraMetas");
 
         var dispositivo = a.Terminal.Veiculo.Dispositivo;
         var obtido = await RepositorioDispositivoAplicandoVeiculo.Obter(a.Terminal.Bus, dispositivo, dispositivo);
         Assert.True(obtido.TryGetValue(out var aplicando, out _));
         Assert.Equal(new Metre(4), aplicando.Parametros.DistanciaEntreLinhas);
-        Assert.Contains("Todos_Ok", a.Terminal.Dialogo.Mensagens);
+        Assert.Equal(new Metre(1.5), aplicando.MetasAlarme.DesvioTrajetoria);
+        Assert.Equal(new KilometrePerHour(2), aplicando.MetasSensor.VelocidadeMinima);
+        Assert.Equal(new Second(60), aplicando.MetasIndicador.TempoParadoMaximo);
+        Assert.DoesNotContain("Todos_Ok", a.Terminal.Dialogo.Mensagens);
     }
 
     [Fact]
