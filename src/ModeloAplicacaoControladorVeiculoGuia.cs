@@ -777,12 +777,13 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 				tudasAsLinhasGuia = linhasGuia.ToList();
 				List<ShapeLinha> linesToShow;
 
+				// The window around the selected line keeps only the lines that exist near either end.
 				if (!notification.PlanejamentoCompleto && tudasAsLinhasGuia.Count >= 3)
 				{
 					if (!curvaLivreCriada)
-						linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 3, 7);
+						linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
 					else
-						linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 1, 3);
+						linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
 				}
 				else
 				{
@@ -811,6 +812,9 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 
 		private async Task FuncaoEventoVeiculoLinhaSelecionadaMudada(EventoVeiculoLinhaSelecionadaMudada notification, CancellationToken cancellationtoken)
 		{
+			// The list and the bound collections are read and replaced on the UI context only.
+			await ContextSwitcher.SwitchTo(SynchronizationContext);
+
 			// Nothing is redrawn when no guide lines are held or when both the selected and the
 			// zero index are unchanged.
 			if (!tudasAsLinhasGuia.Any() || (currentSelectedLineIndex == notification.SelectedLineIndex && zeroLineIndex == notification.ZeroLineIndex))
@@ -837,27 +841,24 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 
 			linhasPatternImportadas = notification.LinhasPatternImportadas;
 			List<ShapeLinha> linesToShow;
+			// Each window keeps only the lines that exist near either end of the list.
 			if (linhasPatternImportadas)
 				linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
 			else if (!curvaLivreCriada)
-				linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList()
-					.GetRange(notification.SelectedLineIndex - 3, 7);
+				linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
+					.Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
 			else
 			{
 				if (lineNumber > 0)
-					linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList()
-						.GetRange(notification.SelectedLineIndex, 2);
+					linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
+						.Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex).ToList();
 				else if (lineNumber < 0)
-					linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList()
-						.GetRange(notification.SelectedLineIndex - 1, 2);
-				else linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList().GetRange(notification.SelectedLineIndex - 1, 3);
+					linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
+						.Take(notification.SelectedLineIndex + 1).Skip(notification.SelectedLineIndex - 1).ToList();
+				else linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
 			}
 
-			// This is built before the switch to the UI context, so tudasAsLinhasGuia is read on
-			// the notifying thread.
 			InformacaoShapeLinha lineToFollow = new(new[] { new ShapeLinha(tudasAsLinhasGuia[notification.SelectedLineIndex], 0, 0, 0, 0, 0) }, legenda: legendaLinhaASeguir);
-
-			await ContextSwitcher.SwitchTo(SynchronizationContext);
 
 			InvalidateDrawBoolean = false;
 			ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhasGuia] = new InformacaoShapeLinha(linesToShow, legenda: legendaLinhasGuia);
@@ -1145,6 +1146,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 				return;
 
 			recordingBordadura = true;
+			bordaduraPausada = false;
 
 			ComandoVeiculoCriarBordadura comando = new(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, true, false, default);
 			_ = await Bus.Send(comando)
@@ -1268,6 +1270,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 		private async Task FuncaoComandoImportarBordadura()
 		{
 			ValueTuple<Stream, Stream> shape = await this.openShapeFileDialog.OpenShapeFileAsync().WithSync();
+			using Stream shp = shape.Item1, dbf = shape.Item2;
 			try
 			{
 				// If either stream is null, nothing is read and no message is shown.
@@ -1336,6 +1339,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 		private async Task FuncaoComandoImportarLinhas()
 		{
 			ValueTuple<Stream, Stream> shape = await this.openShapeFileDialog.OpenShapeFileAsync().WithSync();
+			using Stream shp = shape.Item1, dbf = shape.Item2;
 			try
 			{
 				if (shape.Item1 != null && shape.Item2 != null)
@@ -1651,21 +1655,21 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			_ = await Bus.Send(new ComandoVeiculoManobra(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, true)).NoSync();
 		}
 
-		private Task FuncaoEventoVeiculoLinhasAbSalvas(EventoVeiculoLinhasAbSalvas notification, CancellationToken cancellationtoken)
+		private async Task FuncaoEventoVeiculoLinhasAbSalvas(EventoVeiculoLinhasAbSalvas notification, CancellationToken cancellationtoken)
 		{
 			// The identity filter applies only once a list is held, so the first saved set is
 			// accepted from any controller.
 			if (LinhasAbGuardadas.Any())
 			{
 				if (Controlador == null || Controlador.Identidade != notification.IdentidadeDispositivoControlando)
-					return Task.CompletedTask;
+					return;
 			}
 
 			// An empty saved set leaves the previous list in place.
 			if (!notification.CurvasSalvas.Curvas.Any())
-				return Task.CompletedTask;
+				return;
 
-			ContextSwitcher.SwitchTo(SynchronizationContext);
+			await ContextSwitcher.SwitchTo(SynchronizationContext);
 
 			informacaoLinhasAbGuardadas = notification.CurvasSalvas;
 
@@ -1677,8 +1681,6 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			{
 				LinhasAbGuardadas.Add(curva.Nome);
 			}
-
-			return Task.CompletedTask;
 		}
 
 		private async Task FuncaoEventoVeiculoManobraCriada(EventoVeiculoManobraCriada notification, CancellationToken cancellationtoken)

@@ -1485,31 +1485,30 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
 			List<ShapeLinha> shapeLinhas;
 			// The window of lines is only taken when planning is incomplete and there are at least
-			// 3 guide lines; otherwise every line is drawn. GetRange throws ArgumentException when
-			// the window runs past either end of the list.
+			// 3 guide lines; otherwise every line is drawn. Near either end of the list the window
+			// keeps only the lines that exist.
 			if (!notification.PlanejamentoCompleto && !(tudasAsLinhasGuia.Count < 3))
 			{
 				// A straight or AB curve pattern shows 7 lines centred on the selected one
-				// (index-3 to index+3), so the selected index must be at least 3 and at most
-				// Count-4. A free curve shows only 3 (index-1 to index+1). Example:
-				// SelectedLineIndex 10 shows lines 7 to 13.
+				// (index-3 to index+3). A free curve shows only 3 (index-1 to index+1). Example:
+				// SelectedLineIndex 10 shows lines 7 to 13, and SelectedLineIndex 1 lines 0 to 4.
 				if (!curvaLivreCriada)
 				{
 					// normal LinhasGuia
 					shapeLinhas = tudasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
-								 .ToList()
-								 .GetRange(notification.SelectedLineIndex - 3,
-									  7);
+								 .Take(notification.SelectedLineIndex + 4)
+								 .Skip(notification.SelectedLineIndex - 3)
+								 .ToList();
 				}
 				else
 				{
 					// curva livre lines
 					shapeLinhas = tudasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
-								 .ToList()
-								 .GetRange(notification.SelectedLineIndex - 1,
-									  3);
+								 .Take(notification.SelectedLineIndex + 2)
+								 .Skip(notification.SelectedLineIndex - 1)
+								 .ToList();
 				}
 			}
 			else
@@ -1590,23 +1589,22 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 			else
 			{
 				// Same window rule as in FuncaoEventoVeiculoLinhasGuiaCriadas: 7 lines centred on
-				// the selection, or 3 for a free curve. Both need SelectedLineIndex far enough
-				// from each end of the list.
+				// the selection, or 3 for a free curve, cut short at either end of the list.
 				if (!curvaLivreCriada)
 				{
 					shapeLinhas = tudasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
-								 .ToList()
-								 .GetRange(notification.SelectedLineIndex - 3,
-									  7);
+								 .Take(notification.SelectedLineIndex + 4)
+								 .Skip(notification.SelectedLineIndex - 3)
+								 .ToList();
 				}
 				else
 				{
 					shapeLinhas = tudasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
-								 .ToList()
-								 .GetRange(notification.SelectedLineIndex - 1,
-									  3);
+								 .Take(notification.SelectedLineIndex + 2)
+								 .Skip(notification.SelectedLineIndex - 1)
+								 .ToList();
 				}
 			}
 
