@@ -32,8 +32,8 @@ public class ModeloApresentacaoConfiguracaoDadosMapaTrabalho: PresentationModelB
     /// </summary>
     private readonly LegendWithPaint legendaTelemetriaContinua = new LegendaFixa(new Color(150, 118, 253, 158), new Paint(0.0F, new Color(150, 118, 253, 158)));
     
-    private MonitorDispositivos un;
-    private ModeloAplicacaoControladorVeiculoGuia uo;
+    private MonitorDispositivos monitorDispositivos;
+    private ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia;
 
     public ModeloApresentacaoConfiguracaoDadosMapaTrabalho(ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia)
     {
@@ -42,22 +42,22 @@ public class ModeloApresentacaoConfiguracaoDadosMapaTrabalho: PresentationModelB
 
     public MonitorDispositivos MonitorDispositivos
     {
-        get => un;
+        get => monitorDispositivos;
         private set
         {
-            if (Equals(un, value)) return;
-            un = value;
+            if (Equals(monitorDispositivos, value)) return;
+            monitorDispositivos = value;
             OnPropertyChanged(nameof(MonitorDispositivos));
         }
     }
 
     public ModeloAplicacaoControladorVeiculoGuia ModeloAplicacaoControladorVeiculoGuia
     {
-        get => uo;
+        get => modeloAplicacaoControladorVeiculoGuia;
         set
         {
-            if (Equals(uo, value)) return;
-            uo = value;
+            if (Equals(modeloAplicacaoControladorVeiculoGuia, value)) return;
+            modeloAplicacaoControladorVeiculoGuia = value;
             OnPropertyChanged(nameof(ModeloAplicacaoControladorVeiculoGuia));
         }
     }

@@ -8,7 +8,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.Da
 /// </summary>
 public class ModeloApresentacaoConfiguracaoIndicadores: PresentationModelBase<Void, Void>
 {
-    private ModeloAplicacaoControladorVeiculoGuia up;
+    private ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia;
 
     public ModeloApresentacaoConfiguracaoIndicadores(ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia)
     {
@@ -17,11 +17,11 @@ public class ModeloApresentacaoConfiguracaoIndicadores: PresentationModelBase<Vo
 
     public ModeloAplicacaoControladorVeiculoGuia ModeloAplicacaoControladorVeiculoGuia
     {
-        get => up;
+        get => modeloAplicacaoControladorVeiculoGuia;
         set
         {
-            if (Equals(up, value)) return;
-            up = value;
+            if (Equals(modeloAplicacaoControladorVeiculoGuia, value)) return;
+            modeloAplicacaoControladorVeiculoGuia = value;
             OnPropertyChanged(nameof(ModeloAplicacaoControladorVeiculoGuia));
         }
     }

@@ -12,9 +12,9 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
     /// Seeded at construction, so the first update can happen no sooner than one second later.
     /// </summary>
     private int timeIndicador = (int)DateTime.Now.TimeOfDay.TotalSeconds;
-    private string uq = string.Empty;
-    private string ur = string.Empty;
-    private string us = string.Empty;
+    private string enTransladoPorcentagem = string.Empty;
+    private string trabalhadoPorcentagem = string.Empty;
+    private string paradoPorcentagem = string.Empty;
     private INotifyPropertyChanged indicadores;
 
     public ModeloApresentacaoConfiguracaoRelatorio(Bus bus, ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia)
@@ -30,33 +30,33 @@ public class ModeloApresentacaoConfiguracaoRelatorio: PresentationModelBase<Void
 
     public string EnTransladoPorcentagem
     {
-        get => uq;
+        get => enTransladoPorcentagem;
         private set
         {
-            if (string.Equals(uq, value, StringComparison.Ordinal)) return;
-            uq = value;
+            if (string.Equals(enTransladoPorcentagem, value, StringComparison.Ordinal)) return;
+            enTransladoPorcentagem = value;
             OnPropertyChanged(nameof(EnTransladoPorcentagem));
         }
     }
 
     public string TrabalhadoPorcentagem
     {
-        get => ur;
+        get => trabalhadoPorcentagem;
         private set
         {
-            if (string.Equals(ur, value, StringComparison.Ordinal)) return;
-            ur = value;
+            if (string.Equals(trabalhadoPorcentagem, value, StringComparison.Ordinal)) return;
+            trabalhadoPorcentagem = value;
             OnPropertyChanged(nameof(TrabalhadoPorcentagem));
         }
     }
 
     public string ParadoPorcentagem
     {
-        get => us;
+        get => paradoPorcentagem;
         private set
         {
-            if (string.Equals(us, value, StringComparison.Ordinal)) return;
-            us = value;
+            if (string.Equals(paradoPorcentagem, value, StringComparison.Ordinal)) return;
+            paradoPorcentagem = value;
             OnPropertyChanged(nameof(ParadoPorcentagem));
         }
     }

@@ -17,12 +17,12 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
 public abstract class ModeloApresentacaoConfiguracaoGpsOld : PresentationModelBase<Void, Void>
 {
     private readonly ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia;
-    private TipoSensorPosicao tw;
-    private ObservableCollection<string> tx;
-    private string ty = null!;
-    private uint tz;
-    private ICommand ua = null!;
-    private MonitorDispositivos ub = null!;
+    private TipoSensorPosicao tipoAntenaSelecionado;
+    private ObservableCollection<string> listaPortasSeriais;
+    private string portaSerialSelecionada = null!;
+    private uint baundrateSelecionado;
+    private ICommand comandoSalvar = null!;
+    private MonitorDispositivos monitorDispositivos = null!;
 
     protected ModeloApresentacaoConfiguracaoGpsOld(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, MonitorDispositivos monitorDispositivos,
                                                    ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia, SerialPortFactory serialPortFactory)
@@ -53,35 +53,35 @@ public abstract class ModeloApresentacaoConfiguracaoGpsOld : PresentationModelBa
 
     public TipoSensorPosicao TipoAntenaSelecionado
     {
-        get => tw;
+        get => tipoAntenaSelecionado;
         set
         {
             // Each setter returns early on an unchanged value, so bindings are notified only on
             // real changes.
-            if (tw == value) return;
-            tw = value;
+            if (tipoAntenaSelecionado == value) return;
+            tipoAntenaSelecionado = value;
             OnPropertyChanged(nameof(TipoAntenaSelecionado));
         }
     }
 
     public ObservableCollection<string> ListaPortasSeriais
     {
-        get => tx;
+        get => listaPortasSeriais;
         private set
         {
-            if (Equals(tx, value)) return;
-            tx = value;
+            if (Equals(listaPortasSeriais, value)) return;
+            listaPortasSeriais = value;
             OnPropertyChanged(nameof(ListaPortasSeriais));
         }
     }
 
     public string PortaSerialSelecionada
     {
-        get => ty;
+        get => portaSerialSelecionada;
         set
         {
-            if (string.Equals(ty, value, StringComparison.Ordinal)) return;
-            ty = value;
+            if (string.Equals(portaSerialSelecionada, value, StringComparison.Ordinal)) return;
+            portaSerialSelecionada = value;
             OnPropertyChanged(nameof(PortaSerialSelecionada));
         }
     }
@@ -90,33 +90,33 @@ public abstract class ModeloApresentacaoConfiguracaoGpsOld : PresentationModelBa
 
     public uint BaundrateSelecionado
     {
-        get => tz;
+        get => baundrateSelecionado;
         set
         {
-            if (tz == value) return;
-            tz = value;
+            if (baundrateSelecionado == value) return;
+            baundrateSelecionado = value;
             OnPropertyChanged(nameof(BaundrateSelecionado));
         }
     }
 
     public ICommand ComandoSalvar
     {
-        get => ua;
+        get => comandoSalvar;
         set
         {
-            if (Equals(ua, value)) return;
-            ua = value;
+            if (Equals(comandoSalvar, value)) return;
+            comandoSalvar = value;
             OnPropertyChanged(nameof(ComandoSalvar));
         }
     }
 
     public MonitorDispositivos MonitorDispositivos
     {
-        get => ub;
+        get => monitorDispositivos;
         set
         {
-            if (Equals(ub, value)) return;
-            ub = value;
+            if (Equals(monitorDispositivos, value)) return;
+            monitorDispositivos = value;
             OnPropertyChanged(nameof(MonitorDispositivos));
         }
     }

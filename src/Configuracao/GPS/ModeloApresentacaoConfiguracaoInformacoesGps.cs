@@ -5,8 +5,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
 
 public class ModeloApresentacaoConfiguracaoInformacoesGps: PresentationModelBase<Void, Void>
 {
-    private ModeloAplicacaoControladorVeiculoGuia ul;
-    private float um;
+    private ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia;
+    private float velocidadeInformacaoGps;
 
     public ModeloApresentacaoConfiguracaoInformacoesGps(ModeloAplicacaoControladorVeiculoGuia modeloAplicacaoControladorVeiculoGuia)
     {
@@ -16,22 +16,22 @@ public class ModeloApresentacaoConfiguracaoInformacoesGps: PresentationModelBase
 
     public ModeloAplicacaoControladorVeiculoGuia ModeloAplicacaoControladorVeiculoGuia
     {
-        get => ul;
+        get => modeloAplicacaoControladorVeiculoGuia;
         set
         {
-            if (Equals(ul, value)) return;
-            ul = value;
+            if (Equals(modeloAplicacaoControladorVeiculoGuia, value)) return;
+            modeloAplicacaoControladorVeiculoGuia = value;
             OnPropertyChanged(nameof(ModeloAplicacaoControladorVeiculoGuia));
         }
     }
 
     public float VelocidadeInformacaoGps
     {
-        get => um;
+        get => velocidadeInformacaoGps;
         set
         {
-            if (um == value) return;
-            um = value;
+            if (velocidadeInformacaoGps == value) return;
+            velocidadeInformacaoGps = value;
             OnPropertyChanged(nameof(VelocidadeInformacaoGps));
         }
     }
