@@ -66,7 +66,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 		private OpenShapeFileDialog openShapeFileDialog;
 		private int currentContornoIndex = 0;
 		private Collection<GeoPolygon2D> contornosComOffset = new();
-		private List<GeoPolyLine2D> tudasAsLinhasGuia = new();
+		private List<GeoPolyLine2D> todasAsLinhasGuia = new();
 		private InformacaoCurvaAB informacaoLinhasAbGuardadas = new();
 
 		#region Estilos das Linhas/Poligonos
@@ -680,14 +680,13 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			await ContextSwitcher.SwitchTo(SynchronizationContext);
 
 			InvalidateDrawBoolean = false;
-			TipoDeLinha offSet = notification.TipoDeLinha;
 
 			// A free curve drops the guide lines held so far. Any other type clears the free-curve
 			// flag, which changes the window sizes used later.
 			if (notification.TipoDeLinha == TipoDeLinha.LinhaCurvaLivre)
 			{
 				curvaLivreCriada = true;
-				tudasAsLinhasGuia.Clear();
+				todasAsLinhasGuia.Clear();
 			}
 			else
 			{
@@ -769,25 +768,25 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 				};
 				// With an empty list this returns before the indices and LineNumber are updated,
 				// so they keep their previous values.
-				tudasAsLinhasGuia = linhasGuia.ToList();
+				todasAsLinhasGuia = linhasGuia.ToList();
 				return;
 			}
 			else
 			{
-				tudasAsLinhasGuia = linhasGuia.ToList();
+				todasAsLinhasGuia = linhasGuia.ToList();
 				List<ShapeLinha> linesToShow;
 
 				// The window around the selected line keeps only the lines that exist near either end.
-				if (!notification.PlanejamentoCompleto && tudasAsLinhasGuia.Count >= 3)
+				if (!notification.PlanejamentoCompleto && todasAsLinhasGuia.Count >= 3)
 				{
 					if (!curvaLivreCriada)
-						linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
+						linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
 					else
-						linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
+						linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
 				}
 				else
 				{
-					linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
+					linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
 				}
 
 				ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhasGuia] = new InformacaoShapeLinha(linesToShow, legenda: legendaLinhasGuia);
@@ -817,14 +816,14 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 
 			// Nothing is redrawn when no guide lines are held or when both the selected and the
 			// zero index are unchanged.
-			if (!tudasAsLinhasGuia.Any() || (currentSelectedLineIndex == notification.SelectedLineIndex && zeroLineIndex == notification.ZeroLineIndex))
+			if (!todasAsLinhasGuia.Any() || (currentSelectedLineIndex == notification.SelectedLineIndex && zeroLineIndex == notification.ZeroLineIndex))
 			{
 				return;
 			}
 			
 			// A count that differs from the lines held means the indices refer to another set of
 			// lines, so the notification is dropped rather than used to index this list.
-			if (tudasAsLinhasGuia.Count != notification.LinhasParalelasCount)
+			if (todasAsLinhasGuia.Count != notification.LinhasParalelasCount)
 			{
 				return;
 			}
@@ -843,22 +842,22 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			List<ShapeLinha> linesToShow;
 			// Each window keeps only the lines that exist near either end of the list.
 			if (linhasPatternImportadas)
-				linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
+				linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
 			else if (!curvaLivreCriada)
-				linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
+				linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
 					.Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
 			else
 			{
 				if (lineNumber > 0)
-					linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
+					linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
 						.Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex).ToList();
 				else if (lineNumber < 0)
-					linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
+					linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0))
 						.Take(notification.SelectedLineIndex + 1).Skip(notification.SelectedLineIndex - 1).ToList();
-				else linesToShow = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
+				else linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
 			}
 
-			InformacaoShapeLinha lineToFollow = new(new[] { new ShapeLinha(tudasAsLinhasGuia[notification.SelectedLineIndex], 0, 0, 0, 0, 0) }, legenda: legendaLinhaASeguir);
+			InformacaoShapeLinha lineToFollow = new(new[] { new ShapeLinha(todasAsLinhasGuia[notification.SelectedLineIndex], 0, 0, 0, 0, 0) }, legenda: legendaLinhaASeguir);
 
 			InvalidateDrawBoolean = false;
 			ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhasGuia] = new InformacaoShapeLinha(linesToShow, legenda: legendaLinhasGuia);
@@ -997,7 +996,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 		/// </summary>
 		private void ResetVariables()
 		{
-			tudasAsLinhasGuia.Clear();
+			todasAsLinhasGuia.Clear();
 			curvaLivreCriada = false;
 			linhasPatternImportadas = false;
 			Recording = false;
@@ -1109,7 +1108,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			if (Recording)
 			{
 				criandoLinha = true;
-				tudasAsLinhasGuia.Clear();
+				todasAsLinhasGuia.Clear();
 				curvaLivreCriada = false;
 				comandoVeiculo = new ComandoVeiculoCriarLinhaAb(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, TipoDeLinha.LinhaCurvaLivre, true, pos,
 																Position2D.Zero, default);
@@ -1197,7 +1196,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 				// The offset marker is reset before the contour check, so an invalid contour still
 				// leaves it cleared.
 				ColecaoDeInformacaoShapePontoMutable[(int)IndexPontos.PontosBordadura] = new InformacaoShapePonto(linha, legenda: legendaPontoDeslocaBordadura);
-				bool TipoDeBordadura;
+				bool usarContornoDoControlador;
 
 				if (!Controlador.StatusControlador.Contorno.IsValid)
 				{
@@ -1216,7 +1215,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 					Point2D[] points = poligono.GeoPolyLine2D.Points.Select(x => ((UtmZone)zone).ConvertGeoToUtm(x).ToMetrePoint()).ToArray();
 					if (points.Length == 0)
 					{
-						TipoDeBordadura = true;
+						usarContornoDoControlador = true;
 					}
 					else
 					{
@@ -1235,21 +1234,21 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 						points = poligono.Points.Skip(1).Select(x => ((UtmZone)zone).ConvertGeoToUtm(x).ToMetrePoint()).ToArray();
 						bufferOffsetado = PolyLine2DExtensions.CreateOffsetPolyline(points, deslocaBordadura, Externo);
 						IEnumerable<Position2D> contornoOffsetPolyline = bufferOffsetado.Points.Select(point => ((UtmZone)zone).ConvertUtmToGeo(new PositionUtm2D(new Metre(point.X), new Metre(point.Y))));
-						GeoPolygon2D teste = new(contornoOffsetPolyline.ToArray());
+						GeoPolygon2D poligonoOffsetado = new(contornoOffsetPolyline.ToArray());
 
-						ColecaoDeInformacaoShapePolygonMutable[(int)IndexPolygon.Bordadura] = new InformacaoShapePoligono(new[] { new ShapePoligono(teste) }, legenda: legendaLinhaTeste);
-						TipoDeBordadura = false;
+						ColecaoDeInformacaoShapePolygonMutable[(int)IndexPolygon.Bordadura] = new InformacaoShapePoligono(new[] { new ShapePoligono(poligonoOffsetado) }, legenda: legendaLinhaTeste);
+						usarContornoDoControlador = false;
 
-						_ = await Bus.Send(new ComandoVeiculoCriarBordadura(Identidade.IdentidadeDispositivo, Identidade, false, false, teste))
+						_ = await Bus.Send(new ComandoVeiculoCriarBordadura(Identidade.IdentidadeDispositivo, Identidade, false, false, poligonoOffsetado))
 								  .WithSync();
 					}
 				}
 				else
 				{
-					TipoDeBordadura = true;
+					usarContornoDoControlador = true;
 				}
 
-				if (TipoDeBordadura)
+				if (usarContornoDoControlador)
 				{
 					ColecaoDeInformacaoShapePolygonMutable[(int)IndexPolygon.Bordadura] = new InformacaoShapePoligono(new[] { new ShapePoligono(Controlador.StatusControlador.Contorno) }, legenda: legendaLinhaTeste);
 
@@ -1543,17 +1542,17 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 		{
 			// Centre sends the selected guide line, so it needs guide lines to be held. Zero sends
 			// none.
-			if (Controlador == null || !tudasAsLinhasGuia.Any()) return;
+			if (Controlador == null || !todasAsLinhasGuia.Any()) return;
 
 			ComandoVeiculoRealinhar comando = new(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, DirecaoDeRealinhamento.Centro,
-												  tudasAsLinhasGuia[currentSelectedLineIndex]);
+												  todasAsLinhasGuia[currentSelectedLineIndex]);
 
 			_ = await Bus.Send(comando).NoSync();
 		}
 
 		private async Task FuncaoComandoRealinharDireita()
 		{
-			if (Controlador == null || !tudasAsLinhasGuia.Any()) return;
+			if (Controlador == null || !todasAsLinhasGuia.Any()) return;
 
 			ComandoVeiculoRealinhar comando = new(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, DirecaoDeRealinhamento.Direita, GeoPolyLine2D.Zero);
 
@@ -1562,7 +1561,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 
 		private async Task FuncaoComandoRealinharEsquerda()
 		{
-			if (Controlador == null || !tudasAsLinhasGuia.Any()) return;
+			if (Controlador == null || !todasAsLinhasGuia.Any()) return;
 
 			ComandoVeiculoRealinhar comando = new(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, DirecaoDeRealinhamento.Esquerda, GeoPolyLine2D.Zero);
 
@@ -1624,10 +1623,10 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 				return;
 			}
 
-			AlterarCorteSecaoAutomaticoControlador retornoCorteSecao = new(SessaoDoDispositivo.Identidade.IdentidadeDispositivo, SessaoDoDispositivo.Identidade.IdentidadeDispositivo,
+			AlterarCorteSecaoAutomaticoControlador comandoCorteSecao = new(SessaoDoDispositivo.Identidade.IdentidadeDispositivo, SessaoDoDispositivo.Identidade.IdentidadeDispositivo,
 				IdentidadeTipoControlador, !Controlador.StatusControlador.CorteSecao, false, true);
 
-			AvisosControlador result = await Bus.Send(retornoCorteSecao).WithSync();
+			AvisosControlador result = await Bus.Send(comandoCorteSecao).WithSync();
 			// Both Sucesso and EstadoJaUtilizado count as accepted, and any other result skips the
 			// log.
 			if (result is not AvisosControlador.Sucesso and not AvisosControlador.EstadoJaUtilizado)

@@ -53,9 +53,9 @@ public abstract class ModeloAplicacaoControladorVeiculo
 
     #region Campos
     
-    private ObservableCollection<string> _linhasApGuardadas = new ObservableCollection<string>();
+    private ObservableCollection<string> _linhasAbGuardadas = new ObservableCollection<string>();
 
-    private MetasIndicadorVeiculo _metasIndicadorSensor;
+    private MetasIndicadorVeiculo _metasIndicador;
     private MetasSensorVeiculo _metasSensor;
     private MetasAlarmeVeiculo _metasAlarme;
     private IndicadoresVeiculo _indicadores;
@@ -107,12 +107,12 @@ public abstract class ModeloAplicacaoControladorVeiculo
     #region Propriedades
     public MetasIndicadorVeiculo MetasIndicador
     {
-        get => _metasIndicadorSensor;
+        get => _metasIndicador;
         private set
         {
-            if (Equals(_metasIndicadorSensor, value))
+            if (Equals(_metasIndicador, value))
                 return;
-            _metasIndicadorSensor = value;
+            _metasIndicador = value;
             OnPropertyChanged(nameof(MetasIndicador));
         }
     }
@@ -227,12 +227,12 @@ public abstract class ModeloAplicacaoControladorVeiculo
 
     public ObservableCollection<string> LinhasAbGuardadas
     {
-        get { return _linhasApGuardadas; }
+        get { return _linhasAbGuardadas; }
         private set
         {
-            if (Equals(_linhasApGuardadas, value))
+            if (Equals(_linhasAbGuardadas, value))
                 return;
-            _linhasApGuardadas = value;
+            _linhasAbGuardadas = value;
             OnPropertyChanged(nameof(LinhasAbGuardadas));
         }
     }
@@ -475,7 +475,7 @@ public abstract class ModeloAplicacaoControladorVeiculo
             return;
         }
 
-        CultureInfo info = ObterCutureInfo(dispApp);
+        CultureInfo info = ObterCultureInfo(dispApp);
 
         // Sets the culture on the shared resource class, so every later lookup in those resources
         // uses this language.
@@ -581,7 +581,7 @@ public abstract class ModeloAplicacaoControladorVeiculo
     /// <summary>
     /// Any language not listed, or a null device application, falls back to pt-BR.
     /// </summary>
-    private CultureInfo ObterCutureInfo(DispositivoAplicativo<ParametrosAplicativoVeiculo> dispApp)
+    private CultureInfo ObterCultureInfo(DispositivoAplicativo<ParametrosAplicativoVeiculo> dispApp)
     {
         if (dispApp != null)
         {

@@ -69,7 +69,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
         private readonly LegendWithPaint legendaLinhaTeste = new Legends.LegendaFixa(Colors.Purple, new Paint(1.1F, Colors.Red));
 
 
-        private List<GeoPolyLine2D> tudasAsLinhasGuia = new List<GeoPolyLine2D>();
+        private List<GeoPolyLine2D> todasAsLinhasGuia = new List<GeoPolyLine2D>();
 
         public ObservableCollection<ApontamentoAlarme> ListaApontamentoAlarmes { get; } = new ObservableCollection<ApontamentoAlarme>();
         public ObservableCollection<ApontamentoAlarmeResumido> ListaApontamentoAlarmesResumido { get; } = new ObservableCollection<ApontamentoAlarmeResumido>();
@@ -321,20 +321,20 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             // status. Otherwise the request is dropped. With two or fewer sections every toggle
             // goes through.
             if (StatusDasSessoes.Count <= 2) return CheckCorteAutomaticoAlterarStatusSecao(arg);
-            var sessionIndex = StatusDasSessoes.IndexOf(configSec);
+            var sectionIndex = StatusDasSessoes.IndexOf(configSec);
             // configSec.Status is the status being requested. For index 0 the deciding neighbour
             // is index 1; for the last index it is the one before it. Example with four sections
             // [on, on, off, off]: asking for index 2 on passes, because index 1 is already on.
             if (configSec.Status)
             {
-                if (sessionIndex == 0 && (StatusDasSessoes.All(x => x.Status) || !StatusDasSessoes[1].Status))
+                if (sectionIndex == 0 && (StatusDasSessoes.All(x => x.Status) || !StatusDasSessoes[1].Status))
                     return CheckCorteAutomaticoAlterarStatusSecao(arg);
-                if (sessionIndex == StatusDasSessoes.Count - 1 && (StatusDasSessoes.All(x => x.Status) || !StatusDasSessoes[sessionIndex - 1].Status))
+                if (sectionIndex == StatusDasSessoes.Count - 1 && (StatusDasSessoes.All(x => x.Status) || !StatusDasSessoes[sectionIndex - 1].Status))
                     return CheckCorteAutomaticoAlterarStatusSecao(arg);
                 // An interior section passes when either neighbour differs from the requested
                 // state. With [on, off, on, on], asking for index 1 on passes, since index 0 is
                 // off.
-                if (sessionIndex > 0 && sessionIndex < StatusDasSessoes.Count - 1 && (!StatusDasSessoes[sessionIndex - 1].Status || !StatusDasSessoes[sessionIndex + 1].Status))
+                if (sectionIndex > 0 && sectionIndex < StatusDasSessoes.Count - 1 && (!StatusDasSessoes[sectionIndex - 1].Status || !StatusDasSessoes[sectionIndex + 1].Status))
                     return CheckCorteAutomaticoAlterarStatusSecao(arg);
             }
             else
@@ -342,11 +342,11 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
                 // Switching off mirrors the switching-on rule. The section passes when a neighbour
                 // is still on or when every section is already off. With [on, on, on, on], asking
                 // for index 1 off fails, because both neighbours stay on.
-                if (sessionIndex == 0 && (StatusDasSessoes.All(x => !x.Status) || StatusDasSessoes[1].Status))
+                if (sectionIndex == 0 && (StatusDasSessoes.All(x => !x.Status) || StatusDasSessoes[1].Status))
                     return CheckCorteAutomaticoAlterarStatusSecao(arg);
-                if (sessionIndex == StatusDasSessoes.Count - 1 && (StatusDasSessoes.All(x => !x.Status) || StatusDasSessoes[sessionIndex - 1].Status))
+                if (sectionIndex == StatusDasSessoes.Count - 1 && (StatusDasSessoes.All(x => !x.Status) || StatusDasSessoes[sectionIndex - 1].Status))
                     return CheckCorteAutomaticoAlterarStatusSecao(arg);
-                if (sessionIndex > 0 && sessionIndex < StatusDasSessoes.Count - 1 && (StatusDasSessoes[sessionIndex - 1].Status || StatusDasSessoes[sessionIndex + 1].Status))
+                if (sectionIndex > 0 && sectionIndex < StatusDasSessoes.Count - 1 && (StatusDasSessoes[sectionIndex - 1].Status || StatusDasSessoes[sectionIndex + 1].Status))
                     return CheckCorteAutomaticoAlterarStatusSecao(arg);
             }
 
@@ -568,37 +568,37 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
                     Nome = "Linha to follow",
                     Legenda = legendaLinhaASeguir
                 };
-                tudasAsLinhasGuia = lineList.ToList();
+                todasAsLinhasGuia = lineList.ToList();
                 return Task.CompletedTask;
             }
 
-            tudasAsLinhasGuia = lineList.ToList();
+            todasAsLinhasGuia = lineList.ToList();
 
-            List<ShapeLinha> lineIndexColor;
+            List<ShapeLinha> linesToShow;
             // While planning is not complete, only a window of lines around the selected one is
             // drawn. A straight or AB line gets seven lines (selected −3 … +3). A free curve gets
             // three (selected −1 … +1). For example, with selected 5 the seven-line window is
             // lines 2 to 8. Near either end, or with fewer lines, the window keeps only the lines
             // that exist: with selected 1 it is lines 0 to 4.
-            if (!notification.PlanejamentoCompleto && tudasAsLinhasGuia.Count >= 3)
+            if (!notification.PlanejamentoCompleto && todasAsLinhasGuia.Count >= 3)
             {
                 if(!curvaLivreCriada)
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
+                    linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
                 }
                 else
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
+                    linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
                 }
             }
             else
             {
                 // Once planning is complete, or with fewer than 3 lines, every line is drawn.
-                lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
+                linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
             }
 
             ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhasGuia] = new InformacaoShapeLinha(
-                lineIndexColor,
+                linesToShow,
                 legenda: legendaLinhasGuia);
 
             // The line to follow is always the one at SelectedLineIndex, whatever window is drawn.
@@ -643,9 +643,9 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             // The event is ignored when there are no lines, when neither index changed, or when
             // the line count in the event differs from the stored list. The last check keeps
             // indexes from a different line set from being applied to this list.
-            if (tudasAsLinhasGuia.Count == 0 ||
+            if (todasAsLinhasGuia.Count == 0 ||
                 currentSelectedLineIndex == notification.SelectedLineIndex && zeroLineIndex == notification.ZeroLineIndex ||
-                tudasAsLinhasGuia.Count != notification.LinhasParalelasCount
+                todasAsLinhasGuia.Count != notification.LinhasParalelasCount
                 )
             {
                 return Task.CompletedTask;
@@ -657,17 +657,17 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             var selectedIndex = notification.SelectedLineIndex - notification.ZeroLineIndex;
             currentSelectedLineIndex = notification.SelectedLineIndex;
             zeroLineIndex = notification.ZeroLineIndex;
-            List<ShapeLinha> lineIndexColor;
+            List<ShapeLinha> linesToShow;
             // Imported pattern lines are all drawn, without a window.
             if (notification.LinhasPatternImportadas)
             {
-                lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
+                linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).ToList();
             }
             else if (!curvaLivreCriada)
             {
                 // Same seven-line window as in LinhasGuiaCriadas, cut short at either end of the
                 // list.
-                lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
+                linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 4).Skip(notification.SelectedLineIndex - 3).ToList();
             }
             else
             {
@@ -677,27 +677,27 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
                 // of the list only the lines that exist are drawn.
                 if(selectedIndex > 0)
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex).ToList();
+                    linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex).ToList();
                 }
                 else if(selectedIndex < 0)
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 1).Skip(notification.SelectedLineIndex - 1).ToList();
+                    linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 1).Skip(notification.SelectedLineIndex - 1).ToList();
                 }
                 else
                 {
-                    lineIndexColor = tudasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
+                    linesToShow = todasAsLinhasGuia.Select(x => new ShapeLinha(x, 0, 0, 0, 0, 0)).Take(notification.SelectedLineIndex + 2).Skip(notification.SelectedLineIndex - 1).ToList();
                 }
             }
 
             var linhaASeguir = new InformacaoShapeLinha(
                 new[]
                 {
-                    new ShapeLinha(tudasAsLinhasGuia[notification.SelectedLineIndex], 0, 0, 0, 0, 0)
+                    new ShapeLinha(todasAsLinhasGuia[notification.SelectedLineIndex], 0, 0, 0, 0, 0)
                 },
                 legenda: legendaLinhaASeguir);
 
             ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhasGuia] = new InformacaoShapeLinha(
-                lineIndexColor,
+                linesToShow,
                 legenda: legendaLinhasGuia);
 
             ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhaASeguir] = linhaASeguir;
@@ -837,7 +837,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
         private void ResetVariables()
         {
             linhaPintada = string.Empty;
-            tudasAsLinhasGuia.Clear();
+            todasAsLinhasGuia.Clear();
             Recording = false;
             currentSelectedLineIndex = 0;
             SetDataBarraDeLuzToZero();
@@ -881,8 +881,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             // Zero means no flag has been received, so nothing is sent.
             if (Controlador is null || Bandeira == Position2D.Zero) return;
 
-            var comandoSalvarTiroRecto = new ComandoVeiculoCriarBandeira(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, Bandeira);
-            await Bus.Send(comandoSalvarTiroRecto).WithSync();
+            var comandoCriarBandeira = new ComandoVeiculoCriarBandeira(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, Bandeira);
+            await Bus.Send(comandoCriarBandeira).WithSync();
         }
 
         private async Task FuncaoComandoVeiculoTrocarBordaduraBuffer()
@@ -1010,8 +1010,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
                     break;
             }
 
-            var comandoMaquinaDeEstados = new ComandoVeiculoIniciarBordadura(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, deslocamento);
-            await Bus.Send(comandoMaquinaDeEstados).WithSync();
+            var comandoIniciarBordadura = new ComandoVeiculoIniciarBordadura(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, deslocamento);
+            await Bus.Send(comandoIniciarBordadura).WithSync();
             BordaduraPausada = false;
         }
 
@@ -1217,15 +1217,15 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
         {
             // Realigning to the centre sends the currently selected guide line, so a line list
             // must exist.
-            if (Controlador is null || tudasAsLinhasGuia.Count == 0) return;
+            if (Controlador is null || todasAsLinhasGuia.Count == 0) return;
 
-            var comandoRealinhar = new ComandoVeiculoRealinhar(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, DirecaoDeRealinhamento.Atual, tudasAsLinhasGuia[currentSelectedLineIndex]);
+            var comandoRealinhar = new ComandoVeiculoRealinhar(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, DirecaoDeRealinhamento.Atual, todasAsLinhasGuia[currentSelectedLineIndex]);
             await Bus.Send(comandoRealinhar).WithSync();
         }
 
         private async Task FuncaoComandoRealinharDireita()
         {
-            if (Controlador is null || tudasAsLinhasGuia.Count == 0) return;
+            if (Controlador is null || todasAsLinhasGuia.Count == 0) return;
 
             var comandoRealinhar = new ComandoVeiculoRealinhar(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, DirecaoDeRealinhamento.Direita, GeoPolyLine2D.Zero);
             await Bus.Send(comandoRealinhar).WithSync();
@@ -1233,7 +1233,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
         private async Task FuncaoComandoRealinharEsquerda()
         {
-            if (Controlador is null || tudasAsLinhasGuia.Count == 0) return;
+            if (Controlador is null || todasAsLinhasGuia.Count == 0) return;
 
             var comandoRealinhar = new ComandoVeiculoRealinhar(Controlador.Identidade.IdentidadeDispositivo, Controlador.Identidade, DirecaoDeRealinhamento.Esquerda, GeoPolyLine2D.Zero);
             await Bus.Send(comandoRealinhar).WithSync();

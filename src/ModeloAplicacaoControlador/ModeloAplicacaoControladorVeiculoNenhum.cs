@@ -58,7 +58,7 @@ public class ModeloAplicacaoControladorVeiculoNenhum : ModeloAplicacaoControlado
             OnPropertyChanged(nameof(ComandoEditavel));
         }
     }
-    #region Cancands
+    #region Comandos
 
     /// <summary>
     /// In this mode initialization, finalization, section cut, command, status and parameter

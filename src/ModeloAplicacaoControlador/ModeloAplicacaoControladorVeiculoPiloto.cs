@@ -56,7 +56,7 @@ public class ModeloAplicacaoControladorVeiculoPiloto : ModeloAplicacaoControlado
             OnPropertyChanged(nameof(ComandoEditavel));
         }
     }
-    #region Cancands
+    #region Comandos
 
     /// <summary>
     /// In this mode initialization, finalization, section cut, command, status and parameter

@@ -269,21 +269,21 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
             // separator whatever the device language; a comma or empty text fails the parse and
             // the save silently does nothing.
             if (!float.TryParse(TextoKeyboard, NumberStyles.Float, CultureInfo.InvariantCulture,
-                out var parsedDataBytes))
+                out var deslocamento))
             {
                 return Task.CompletedTask;
             }
 
             // The keypad value is divided by 100 before it becomes metres, so 150 typed becomes
             // 1.5 and 12.5 becomes 0.125.
-            parsedDataBytes /= 100;
+            deslocamento /= 100;
 
             // Centre always saves zero and ignores the keypad text. Right keeps the value
             // positive, and anything else is negated, so 150 on the left side saves -1.5 metres.
             ModeloAplicacaoControladorVeiculoGuia.ParametrosEditavel.DeslocamentoAntenaX =
                 CheckButtonCentro ? (Metre?)Metre.Zero : new Metre(CheckButtonDireita
-                    ? parsedDataBytes
-                    : parsedDataBytes * -1);
+                    ? deslocamento
+                    : deslocamento * -1);
 
             // The edited parameters take effect only when this command runs, so it must come after
             // the offset is assigned.

@@ -340,7 +340,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
         {
             // Invariant culture means only a dot is accepted as the decimal separator. Text that
             // fails to parse returns before any message is sent or any parameter changes.
-            if (!float.TryParse(TextoKeyboard, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedDataBytes))
+            if (!float.TryParse(TextoKeyboard, NumberStyles.Float, CultureInfo.InvariantCulture, out var deslocamento))
             {
                 return;
             }
@@ -361,11 +361,11 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
             }
 
             // Divides by 100 to get metres, so 250 typed becomes 2.5.
-            parsedDataBytes = parsedDataBytes / 100;
+            deslocamento = deslocamento / 100;
 
             // The raw magnitude goes in together with the three check flags, so no sign is applied
             // here. Centre, down and up are left for the receiver to interpret.
-            ModeloAplicacaoControladorVeiculoGuia.ParametrosEditavel.DeslocamentoAntena = (parsedDataBytes, CheckButtonCentro, CheckButtonDown, CheckButtonUp);
+            ModeloAplicacaoControladorVeiculoGuia.ParametrosEditavel.DeslocamentoAntena = (deslocamento, CheckButtonCentro, CheckButtonDown, CheckButtonUp);
             ModeloAplicacaoControladorVeiculoGuia.ComandoAlteraParametro.Execute(default);
             // The restart reloads the stored parameters, so it must follow the save for the
             // controller to start with the new offset.

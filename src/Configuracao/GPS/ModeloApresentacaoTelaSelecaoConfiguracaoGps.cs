@@ -47,12 +47,10 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
             this.navigationController = navigationController;
 
             ComandoVoltar = new SynchronizedCommand(Voltar);
-            // BtnConfigGps is wired to FuncaoBtnConfigVeiculo, which pushes the GPS options screen
-            // despite the handler's name.
-            BtnConfigGps = new SynchronizedCommand(FuncaoBtnConfigVeiculo);
-            // BtnConfigAntena is wired to FuncaoBtnConfigSecoes, which pushes the antenna offset
+            // BtnConfigGps pushes the GPS options screen and BtnConfigAntena the antenna offset
             // screen.
-            BtnConfigAntena = new SynchronizedCommand(FuncaoBtnConfigSecoes);
+            BtnConfigGps = new SynchronizedCommand(FuncaoBtnConfigGps);
+            BtnConfigAntena = new SynchronizedCommand(FuncaoBtnConfigAntena);
             apresentacaoConfiguracoesGps = fabricaApresentacaoConfiguracoesGps.Create();
             apresentacaoConfiguracaoDeslocamentoAntenaGps = fabricaApresentacaoConfiguracaoDeslocamentoAntenaGps.Create();
             identidadeAplicativo = new IdentidadeAplicativo();
@@ -118,7 +116,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
         /// Sends only the controller type, as a one-element array; the application identity is not
         /// passed to the GPS options screen.
         /// </summary>
-        private void FuncaoBtnConfigVeiculo()
+        private void FuncaoBtnConfigGps()
         {
             navigationController
                 .PushAsync(apresentacaoConfiguracoesGps, new[] { identidadeTipoControlador })
@@ -128,7 +126,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
         /// <summary>
         /// Sends no input to the antenna offset screen.
         /// </summary>
-        private void FuncaoBtnConfigSecoes()
+        private void FuncaoBtnConfigAntena()
         {
             navigationController
                 .PushAsync(apresentacaoConfiguracaoDeslocamentoAntenaGps)

@@ -119,7 +119,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
 		private Metre larguraImplemento;
 
-		private List<GeoPolyLine2D> tudasAsLinhasGuia = new List<GeoPolyLine2D>();
+		private List<GeoPolyLine2D> todasAsLinhasGuia = new List<GeoPolyLine2D>();
 
 		private InformacaoCurvaAB informacaoLinhasAbGuardadas = new InformacaoCurvaAB();
 
@@ -549,7 +549,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 		private void ResetVariables()
 		{
 			linhaPintada = string.Empty;
-			tudasAsLinhasGuia.Clear();
+			todasAsLinhasGuia.Clear();
 			Recording = false;
 			currentSelectedLineIndex = 0;
 			SetDataBarraDeLuzToZero();
@@ -846,7 +846,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
 		private async Task FuncaoComandoRealinharCentro()
 		{
-			if (Controlador is null || tudasAsLinhasGuia.Count == 0)
+			if (Controlador is null || todasAsLinhasGuia.Count == 0)
 			{
 				return;
 			}
@@ -857,12 +857,12 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 				new ComandoVeiculoRealinhar(Controlador.Identidade.IdentidadeDispositivo,
 					Controlador.Identidade,
 					DirecaoDeRealinhamento.AlinharPorCentro,
-					tudasAsLinhasGuia[currentSelectedLineIndex])).WithSync();
+					todasAsLinhasGuia[currentSelectedLineIndex])).WithSync();
 		}
 
 		private async Task FuncaoComandoRealinharDireita()
 		{
-			if (Controlador is null || tudasAsLinhasGuia.Count == 0)
+			if (Controlador is null || todasAsLinhasGuia.Count == 0)
 			{
 				return;
 			}
@@ -876,7 +876,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
 		private async Task FuncaoComandoRealinharEsquerda()
 		{
-			if (Controlador is null || tudasAsLinhasGuia.Count == 0)
+			if (Controlador is null || todasAsLinhasGuia.Count == 0)
 			{
 				return;
 			}
@@ -1173,11 +1173,11 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 					break;
 			}
 
-			var comandoMaquinaDeEstados =
+			var comandoIniciarBordadura =
 				new ComandoVeiculoIniciarBordadura(Controlador.Identidade.IdentidadeDispositivo,
 					Controlador.Identidade,
 					deslocamento);
-			await Bus.Send(comandoMaquinaDeEstados).WithSync();
+			await Bus.Send(comandoIniciarBordadura).WithSync();
 			BordaduraPausada = false;
 		}
 
@@ -1477,17 +1477,17 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 				ColecaoDeInformacaoShapeLinhaMutable[(int)IndexLinha.LinhaToFollow] =
 					new InformacaoShapeLinha { Nome = "Linha to follow", Legenda = legendaLinhaASeguir };
 
-				tudasAsLinhasGuia = geoPolyLines2Ds.ToList();
+				todasAsLinhasGuia = geoPolyLines2Ds.ToList();
 				return Task.CompletedTask;
 			}
 
-			tudasAsLinhasGuia = geoPolyLines2Ds.ToList();
+			todasAsLinhasGuia = geoPolyLines2Ds.ToList();
 
 			List<ShapeLinha> shapeLinhas;
 			// The window of lines is only taken when planning is incomplete and there are at least
 			// 3 guide lines; otherwise every line is drawn. Near either end of the list the window
 			// keeps only the lines that exist.
-			if (!notification.PlanejamentoCompleto && !(tudasAsLinhasGuia.Count < 3))
+			if (!notification.PlanejamentoCompleto && !(todasAsLinhasGuia.Count < 3))
 			{
 				// A straight or AB curve pattern shows 7 lines centred on the selected one
 				// (index-3 to index+3). A free curve shows only 3 (index-1 to index+1). Example:
@@ -1495,7 +1495,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 				if (!curvaLivreCriada)
 				{
 					// normal LinhasGuia
-					shapeLinhas = tudasAsLinhasGuia
+					shapeLinhas = todasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
 								 .Take(notification.SelectedLineIndex + 4)
 								 .Skip(notification.SelectedLineIndex - 3)
@@ -1504,7 +1504,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 				else
 				{
 					// curva livre lines
-					shapeLinhas = tudasAsLinhasGuia
+					shapeLinhas = todasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
 								 .Take(notification.SelectedLineIndex + 2)
 								 .Skip(notification.SelectedLineIndex - 1)
@@ -1513,7 +1513,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 			}
 			else
 			{
-				shapeLinhas = tudasAsLinhasGuia
+				shapeLinhas = todasAsLinhasGuia
 							 .Select(x => new ShapeLinha(x))
 							 .ToList();
 			}
@@ -1522,11 +1522,11 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 				new InformacaoShapeLinha(shapeLinhas, legenda: legendaLinhasGuia);
 
 			// The followed line is indexed straight from the notification, so SelectedLineIndex
-			// must be inside tudasAsLinhasGuia or this throws.
+			// must be inside todasAsLinhasGuia or this throws.
 			var selectedLine = new InformacaoShapeLinha(new[]
 															{
 																	new ShapeLinha(
-																		tudasAsLinhasGuia[notification
+																		todasAsLinhasGuia[notification
 																							 .SelectedLineIndex])
 																},
 														"Linhas Guia",
@@ -1556,10 +1556,10 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 			// are unchanged, or when the event counts a different number of parallel lines than
 			// the list held here. The count check keeps indexes from an older or newer line set
 			// from being applied to this list.
-			if (tudasAsLinhasGuia.Count == 0 ||
+			if (todasAsLinhasGuia.Count == 0 ||
 				(currentSelectedLineIndex == notification.SelectedLineIndex &&
 				 zeroLineIndex == notification.ZeroLineIndex) ||
-				tudasAsLinhasGuia.Count != notification.LinhasParalelasCount)
+				todasAsLinhasGuia.Count != notification.LinhasParalelasCount)
 			{
 				return Task.CompletedTask;
 			}
@@ -1582,7 +1582,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 			// Imported pattern lines are always drawn in full, without the 7 or 3 line window.
 			if (notification.LinhasPatternImportadas)
 			{
-				shapeLinhas = tudasAsLinhasGuia
+				shapeLinhas = todasAsLinhasGuia
 							 .Select(x => new ShapeLinha(x))
 							 .ToList();
 			}
@@ -1592,7 +1592,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 				// the selection, or 3 for a free curve, cut short at either end of the list.
 				if (!curvaLivreCriada)
 				{
-					shapeLinhas = tudasAsLinhasGuia
+					shapeLinhas = todasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
 								 .Take(notification.SelectedLineIndex + 4)
 								 .Skip(notification.SelectedLineIndex - 3)
@@ -1600,7 +1600,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 				}
 				else
 				{
-					shapeLinhas = tudasAsLinhasGuia
+					shapeLinhas = todasAsLinhasGuia
 								 .Select(x => new ShapeLinha(x))
 								 .Take(notification.SelectedLineIndex + 2)
 								 .Skip(notification.SelectedLineIndex - 1)
@@ -1610,7 +1610,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
 			var selectedLine = new InformacaoShapeLinha(new[]
 															{
-																new ShapeLinha(tudasAsLinhasGuia[notification
+																new ShapeLinha(todasAsLinhasGuia[notification
 																		 .SelectedLineIndex])
 															},
 														legenda: legendaLinhaASeguir);
