@@ -60,7 +60,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 			// added to the list so the picker has an entry before detection runs.
 			this.ParametroNomeDaPortaSerial = "/dev/cu.usbserial-1410";
 			this.PortasSeriaisDetectadas = new ObservableCollection<string>();
-			this.PortasSeriaisDetectadas.Add(this.ParametroNomeDaPortaSerial.ToString());
+			this.PortasSeriaisDetectadas.Add(this.ParametroNomeDaPortaSerial);
 			this.tipoSensorPosicao = TipoSensorPosicao.U_Blox_EVK_8_GPS;
 			this.BaundrateSelecionado = 115200;
 
@@ -281,7 +281,6 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 					this.PortasSeriaisDetectadas.Add("/dev/ttyHSL0");
 					this.PortasSeriaisDetectadas.Add("/dev/ttyHSL1");
 				}
-				;
 			}, portaSerial);
 		}
 	}

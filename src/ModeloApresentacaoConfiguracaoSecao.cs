@@ -103,7 +103,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
                 Result<DispositivoControlando<ParametroTipoAplicacaoVeiculo>, AvisosDispositivoControlando> result = await RepositorioDispositivoControlandoVeiculo.ObterOuInicializar(Bus,
                     ModeloAplicacaoControladorVeiculo.Identidade.IdentidadeDispositivo,
                     ModeloAplicacaoControladorVeiculo.Identidade.IdentidadeDispositivo,
-                    (Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposControlador.IdentidadeTipoControladorVeiculo)ModeloAplicacaoControladorVeiculo.IdentidadeTipoControlador.Valor, medidaDesejada.ToArray(), cancellationToken).WithSync();
+                    (Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposControlador.IdentidadeTipoControladorVeiculo)ModeloAplicacaoControladorVeiculo.IdentidadeTipoControlador.Valor, medidaDesejada, cancellationToken).WithSync();
                 // On failure the warnings are shown and the controller is not restarted. Either
                 // way the screen goes back.
                 if (result.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoVeiculo> t, out AvisosDispositivoControlando erro))

@@ -40,9 +40,8 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
 
             this.Confirmar = new SynchronizedCommand(this.TaskSalvarParametrosConfiguracaoControlador, SynchronizationBehavior.Post, true);
 
-            var subscription = new ImmutableDisposableContainer();
             this.disposable?.Dispose();
-            this.disposable = subscription;
+            this.disposable = new ImmutableDisposableContainer();
         }
 
         public TConfig ModeloAplicacaoControladorVeiculo { get; }

@@ -522,9 +522,9 @@ public abstract class ModeloAplicacaoControladorVeiculo
     {
         if(Controlador != null)
         {
-            // The controller type identity is converted through int to the vehicle enum, so the
+            // The controller type identity is converted to the vehicle enum by its number, so the
             // two must share numeric values.
-            var resultadoObterDispositivoControlando = await RepositorioDispositivoControlandoVeiculo.Obter(Bus, SessaoDoDispositivo.Identidade.IdentidadeDispositivo, SessaoDoDispositivo.Identidade.IdentidadeDispositivo, (IdentidadeTipoControladorVeiculo)(int)Controlador.Identidade.IdentidadeTipoControlador.Valor, new CancellationToken()).WithSync();
+            var resultadoObterDispositivoControlando = await RepositorioDispositivoControlandoVeiculo.Obter(Bus, SessaoDoDispositivo.Identidade.IdentidadeDispositivo, SessaoDoDispositivo.Identidade.IdentidadeDispositivo, (IdentidadeTipoControladorVeiculo)Controlador.Identidade.IdentidadeTipoControlador.Valor, new CancellationToken()).WithSync();
 
             //Obtendo os elementos para a alteração
             if (resultadoObterDispositivoControlando.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoVeiculo> dispositivoControlando, out AvisosDispositivoControlando aviso))

@@ -605,7 +605,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
             var linhaSeguir = new InformacaoShapeLinha(
                 new[]
                 {
-                    new ShapeLinha (lineList.ToArray()[notification.SelectedLineIndex], 0, 0, 0, 0, 0)
+                    new ShapeLinha (lineList[notification.SelectedLineIndex], 0, 0, 0, 0, 0)
                 },
                 nome: "Linhas Guia",
                 legenda: legendaLinhaASeguir);

@@ -281,7 +281,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
             // Centre always saves zero and ignores the keypad text. Right keeps the value
             // positive, and anything else is negated, so 150 on the left side saves -1.5 metres.
             ModeloAplicacaoControladorVeiculoGuia.ParametrosEditavel.DeslocamentoAntenaX =
-                CheckButtonCentro ? (Metre?)Metre.Zero : new Metre(CheckButtonDireita
+                CheckButtonCentro ? Metre.Zero : new Metre(CheckButtonDireita
                     ? deslocamento
                     : deslocamento * -1);
 

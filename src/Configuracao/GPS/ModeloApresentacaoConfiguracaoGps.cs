@@ -150,11 +150,9 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
                 .Cast<TipoSensorPosicao>()
                 .ToList();
 
-            // Lista fixa de baundrates
-            var baundrates = new List<uint> { 9600, 14400, 19200, 38400, 57600, 115200, 230400 };
-            // These are the standard serial rates from 9600 to 230400. BaundrateSelecionado is not
-            // initialized from this list and stays 0 until set.
-            ListaBaundrate = baundrates;
+            // Lista fixa de baundrates: the standard serial rates from 9600 to 230400.
+            // BaundrateSelecionado is not initialized from this list and stays 0 until set.
+            ListaBaundrate = new List<uint> { 9600, 14400, 19200, 38400, 57600, 115200, 230400 };
         }
         #endregion
 
@@ -223,12 +221,11 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Configuracao.GP
             }
             catch
             {
-                List<string> pn = new List<string>()
+                portNames.AddRange(new List<string>()
                 {
                     "/dev/cu.usbserial-14410",
                     "COM1", "COM2", "/dev/ttyHSL0", "/dev/ttyHSL1"
-                };
-                portNames.AddRange(pn);
+                });
            
             }
             // The list is refilled through the synchronization context because the bound

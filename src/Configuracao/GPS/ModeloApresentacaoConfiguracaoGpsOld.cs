@@ -40,11 +40,10 @@ public abstract class ModeloApresentacaoConfiguracaoGpsOld : PresentationModelBa
         // discovered ports.
         PortaSerialSelecionada = "cu.usbserial-1410";
         ListaPortasSeriais = [PortaSerialSelecionada];
-        ListaTipoAntena = Enum.GetValues<TipoSensorPosicao>().Cast<TipoSensorPosicao>().ToList();
+        ListaTipoAntena = Enum.GetValues<TipoSensorPosicao>().ToList();
         // Fixed baud rate choices. BaundrateSelecionado is not set here, so it stays 0 until a
         // subclass assigns one.
-        List<uint> lista = [9600, 14400, 19200, 38400, 57600, 115200, 230400];
-        ListaBaundrate = lista;
+        ListaBaundrate = new List<uint> { 9600, 14400, 19200, 38400, 57600, 115200, 230400 };
     }
 
     public ModeloAplicacaoControladorVeiculoGuia ModeloAplicacaoControladorVeiculoGuia => modeloAplicacaoControladorVeiculoGuia;

@@ -177,7 +177,7 @@ public class ModeloApresentacaoConfiguracaoSecaoVeiculo : PresentationModelBase<
             this.bus, this.ModeloAplicacaoControladorVeiculoGuia.Identidade.IdentidadeDispositivo,
             this.ModeloAplicacaoControladorVeiculoGuia.Identidade.IdentidadeDispositivo,
             (IdentidadeTipoControladorVeiculo)this.ModeloAplicacaoControladorVeiculoGuia.IdentidadeTipoControlador.Valor,
-            larguraSecoes.ToArray(), cancellationToken).WithSync();
+            larguraSecoes, cancellationToken).WithSync();
 
         // A failed save is fatal: the user is told, the screen finishes and the process exits.
         if (!resultadoConfiguracao.TryGetValue(out _, out var erro))
@@ -197,7 +197,7 @@ public class ModeloApresentacaoConfiguracaoSecaoVeiculo : PresentationModelBase<
         {
             // Parameters are matched by a property name built from the 1-based index, e.g.
             // LarguraSecoe1. When no property has that name, the null-conditional skips it.
-            typeof(ParametroTipoAplicacaoVeiculo).GetProperty("LarguraSecoe" + (i + 1).ToString())?.SetValue(this.ModeloAplicacaoControladorVeiculoGuia.ParametrosEditavel, larguraSecoes[i]);
+            typeof(ParametroTipoAplicacaoVeiculo).GetProperty("LarguraSecoe" + (i + 1))?.SetValue(this.ModeloAplicacaoControladorVeiculoGuia.ParametrosEditavel, larguraSecoes[i]);
         }
 
         // Runs only after all widths are copied, so the parameter change carries the full set.

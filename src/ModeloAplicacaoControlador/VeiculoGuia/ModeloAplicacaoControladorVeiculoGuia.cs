@@ -482,16 +482,16 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 			var pointB = utmZone.ConvertGeoToUtm(edge.EndPoint).ToMetrePoint().ToSinglePrecision();
 			var vetorAB = new Vector2D(pointA, pointB);
 			// Heading of A to B in degrees, clockwise from north (+Y), in the range 0 to 360,
-			// built from Sign and Atan without Atan2. 57.29577951308232 is 180/pi; the other
-			// constants are pi/2 and pi/4. Example: vector (1,0) gives 90 and (0,-1) gives 180.
+			// built from Sign and Atan without Atan2. Example: vector (1,0) gives 90 and (0,-1)
+			// gives 180.
 			// When A equals B the Atan term divides 0 by 0 and gives NaN.
-			var angle = (double)57.29577951308232 * Math.Abs((double)1.5707963267948966 *
-				((double)(1 + Math.Sign(vetorAB.X)) *
-					(double)(1 - Math.Sign(Math.Pow(vetorAB.Y, 2))) - 2) +
-				(double)0.7853981633974483 *
-				((double)(2 + Math.Sign(vetorAB.X)) * Math.Sign(vetorAB.Y)) +
-				(double)Math.Sign(vetorAB.X * vetorAB.Y) *
-				(double)Math.Atan((Math.Abs(vetorAB.X) - Math.Abs(vetorAB.Y)) /
+			var angle = 180 / Math.PI * Math.Abs(Math.PI / 2 *
+				((1 + Math.Sign(vetorAB.X)) *
+					(1 - Math.Sign(Math.Pow(vetorAB.Y, 2))) - 2) +
+				Math.PI / 4 *
+				((2 + Math.Sign(vetorAB.X)) * Math.Sign(vetorAB.Y)) +
+				Math.Sign(vetorAB.X * vetorAB.Y) *
+				Math.Atan((Math.Abs(vetorAB.X) - Math.Abs(vetorAB.Y)) /
 								  (Math.Abs(vetorAB.X) + Math.Abs(vetorAB.Y))));
 
 			return new Tuple<Vector2D, ArcDegree, double>(vetorAB, new ArcDegree(angle), pointA.Distance(pointB));
@@ -589,14 +589,14 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 		/// </summary>
 		private double GetVectorAngle(double x, double y)
 		{
-			var num = Math.Atan2(y, x);
-			var num2 = num * 57.29577951308232;
-			if (num2 < 0.0)
+			var rad = Math.Atan2(y, x);
+			var deg = rad * (180 / Math.PI);
+			if (deg < 0.0)
 			{
-				num2 += 360.0;
+				deg += 360.0;
 			}
 
-			return num2;
+			return deg;
 		}
 
 		private void OnShowAllLinesChanged()
@@ -673,11 +673,11 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.ModeloAplicacao
 
 		protected override void ComandoControladorAlterado<TComando>(TComando comando)
 		{
-			if (comando is ComandoVeiculoGuia)
+			if (comando is ComandoVeiculoGuia comandoVeiculoGuia)
 			{
 				// The command is cloned so that later edits to the incoming command do not change
 				// ComandoAtualGuia.
-				ComandoAtualGuia = ((ComandoVeiculoGuia)(object)comando).Clone();
+				ComandoAtualGuia = comandoVeiculoGuia.Clone();
 			}
 		}
 
