@@ -106,7 +106,7 @@ namespace Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo
                     (Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposControlador.IdentidadeTipoControladorVeiculo)ModeloAplicacaoControladorVeiculo.IdentidadeTipoControlador.Valor, medidaDesejada, cancellationToken).WithSync();
                 // On failure the warnings are shown and the controller is not restarted. Either
                 // way the screen goes back.
-                if (result.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoVeiculo> t, out AvisosDispositivoControlando erro))
+                if (result.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoVeiculo> _, out AvisosDispositivoControlando erro))
                 {
                     await this.ReiniciarControlador(cancellationToken);
                 }

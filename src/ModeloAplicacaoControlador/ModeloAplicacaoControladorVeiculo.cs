@@ -479,7 +479,7 @@ public abstract class ModeloAplicacaoControladorVeiculo
 
         // Sets the culture on the shared resource class, so every later lookup in those resources
         // uses this language.
-        Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Assets.LanguageResourcesVeiculo.Culture = info;
+        LanguageResourcesVeiculo.Culture = info;
     }
 
     /// <summary>
@@ -574,7 +574,7 @@ public abstract class ModeloAplicacaoControladorVeiculo
         else
         {
             await MessageDialog.ShowAsync(aviso.ToString(),
-                Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Assets.LanguageResourcesVeiculo.ErroObterDispositivoAplicando, EventLevel.Error, MessageDialogResult.Ok).WithSync();
+                LanguageResourcesVeiculo.ErroObterDispositivoAplicando, EventLevel.Error, MessageDialogResult.Ok).WithSync();
         }
     }
 

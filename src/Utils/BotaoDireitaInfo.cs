@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using PropertyChanged;
-using Solribex.Maquina.Controladores.ModeloAplicacao.Veiculo.Utils;
 using Solribex.Presentation.View;
 using Void = Solribex.Void;
 
